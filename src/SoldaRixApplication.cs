@@ -754,7 +754,7 @@ namespace SoldaRix
         *
         *  returns: System.Drawing.Color
         */
-        private System.Drawing.Color GetColor(int index, Random random)
+        internal System.Drawing.Color GetColor(int index, Random random)
         {
             if (index == 0)
             {

@@ -7,6 +7,7 @@ using SoldaRix.Datas;
 using SoldaRix.Dialogs;
 using System.Windows.Forms;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using System;
 
 namespace SoldaRix.Commands

@@ -14,7 +14,6 @@ using Autodesk.Revit.Attributes;
 
 using SoldaRix.Datas;
 using SoldaRix.Dialogs;
-using SoldaRix.Utils;
 
 namespace SoldaRix.Commands
 {
@@ -168,6 +167,7 @@ namespace SoldaRix.Commands
 
             if(AnalyseWallsAndAskUser() == false)
             {
+                Progress.Close();
                 return;
             }
             
@@ -194,6 +194,7 @@ namespace SoldaRix.Commands
             {
                 MessageBox.Show("Le serveur n'a pas donné de réponse aux requètes.\nVeuillez re-essayer "+ 
                     "ultérieurement.", "Connection au serveur SoldaRix");
+                Progress.Close();
                 return;
             }
 

@@ -1,7 +1,6 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using SoldaRix.Dialogs;
-using SoldaRix.View;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -717,8 +716,9 @@ namespace SoldaRix.Datas
                 wallInfo.mWall.WallType = newType;
 
                 // determiner si qu'on a besoin flip le mur
-                int roomAIndex = doc.ConfigurationRoomTypes.IndexOf(wallInfo.mExteriorRooms[0].mRoomKind);
-                int roomBIndex = doc.ConfigurationRoomTypes.IndexOf(wallInfo.mInteriorRooms[0].mRoomKind);
+                // A side without a room counts as -1, as the server's room indexes do.
+                int roomAIndex = wallInfo.mExteriorRooms.Count > 0 ? doc.ConfigurationRoomTypes.IndexOf(wallInfo.mExteriorRooms[0].mRoomKind) : -1;
+                int roomBIndex = wallInfo.mInteriorRooms.Count > 0 ? doc.ConfigurationRoomTypes.IndexOf(wallInfo.mInteriorRooms[0].mRoomKind) : -1;
                 if (roomAIndex > roomBIndex)
                     wallInfo.mWall.Flip();
             }

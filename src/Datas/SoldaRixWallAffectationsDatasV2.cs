@@ -1,5 +1,4 @@
 using SoldaRix.Dialogs;
-using SoldaRix.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;
