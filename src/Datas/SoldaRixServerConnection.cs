@@ -70,7 +70,9 @@ namespace SoldaRix.Datas
             SoldaRixWallConfigurationData request = new SoldaRixWallConfigurationData();
             request.Typologie.Typologie = document.CurrentDocumentBuilding;
             request.Typologie.Options = document.CurrentDocumentOptions.ToArray();
-            request.WallDatas = walls.Select(x => new SoldaRixWallConfigurationData.WallData()
+            // Walls in error (unconfigured rooms, several room types or levels) are left out, as
+            // the commands' warnings tell the user.
+            request.WallDatas = walls.Where(x => x.mState == WallInfo.EParoiState.KStateOK).Select(x => new SoldaRixWallConfigurationData.WallData()
             {
                 Id = x.mWall.Id.IntegerValue,
                 Name = x.mWall.Name,

@@ -44,6 +44,7 @@ namespace SoldaRix.Dialogs
             this.dataGridView.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
             | System.Windows.Forms.AnchorStyles.Right)));
+            this.dataGridView.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.Fill;
             this.dataGridView.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dataGridView.Location = new System.Drawing.Point(12, 12);
             this.dataGridView.Name = "dataGridView";
@@ -99,6 +100,7 @@ namespace SoldaRix.Dialogs
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.button_Close;
             this.ClientSize = new System.Drawing.Size(584, 368);
             this.Controls.Add(this.button_Close);
             this.Controls.Add(this.button_apply);
@@ -125,6 +127,9 @@ namespace SoldaRix.Dialogs
         public AutomaticRoomConfigurationDialog() : base()
         {
             InitializeComponent();
+            // Mono makes a form's BindingContext when first asked for it, which rebinds the grid and
+            // moves its current cell, so that the first combo box edit fails: make it before the rows.
+            this.BindingContext = new BindingContext();
         }
         #endregion
 

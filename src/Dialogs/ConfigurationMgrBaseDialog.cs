@@ -15,14 +15,11 @@ namespace SoldaRix.Dialogs
     /// </summary>
     public abstract class ConfigurationMgrBaseDialog : System.Windows.Forms.Form
     {
-        protected const int ColCompute = 0;
-        protected const int ColState = 4;
+        private const int ColCompute = 0;
+        private const int ColState = 4;
         protected const int ColWallType = 5;
 
         protected SoldaRixDocument mDocument;
-
-        // Set once the user agreed to close, so that closing asks only once.
-        private bool mCloseConfirmed;
 
         /// <summary>Copies the grid's choices into the data (Compute, CurrentWallType, ...).</summary>
         protected abstract void ReadRows();
@@ -83,23 +80,15 @@ namespace SoldaRix.Dialogs
             }
         }
 
-        private static DialogResult AskClose()
-        {
-            return MessageBox.Show("Voulez-vous fermer la configuration des parois ?",
-                "Configuration des parois", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-        }
-
         /// <summary>
         /// Asks whether to close the wall configuration, closes it on Yes and returns the answer.
         /// </summary>
         public DialogResult CloseDialog()
         {
-            DialogResult answer = AskClose();
+            DialogResult answer = MessageBox.Show("Voulez-vous fermer la configuration des parois ?",
+                "Configuration des parois", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (answer == DialogResult.Yes)
-            {
-                mCloseConfirmed = true;
                 Close();
-            }
             return answer;
         }
 
@@ -113,17 +102,6 @@ namespace SoldaRix.Dialogs
                 Show();
             else
                 base.Show(owner);
-        }
-
-        protected override void OnFormClosing(FormClosingEventArgs e)
-        {
-            // The window's own close button asks the same question as Fermer.
-            if (!mCloseConfirmed && e.CloseReason == CloseReason.UserClosing)
-            {
-                mCloseConfirmed = AskClose() == DialogResult.Yes;
-                e.Cancel = !mCloseConfirmed;
-            }
-            base.OnFormClosing(e);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

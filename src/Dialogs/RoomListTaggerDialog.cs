@@ -98,6 +98,9 @@ namespace SoldaRix.Dialogs
         public RoomListTaggerDialog() : base()
         {
             InitializeComponent();
+            // Mono makes a form's BindingContext when first asked for it, which rebinds the grid and
+            // moves its current cell, so that the first combo box edit fails: make it before the rows.
+            this.BindingContext = new BindingContext();
         }
         #endregion
 
