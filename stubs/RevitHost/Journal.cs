@@ -195,6 +195,11 @@ namespace RevitHost
                 TextBox text = grid.EditingControl as TextBox;
                 if (combo != null)
                 {
+                    // Mono reuses the grid's combo box without showing the cell's value in it: show it,
+                    // as the user sees it, before the pick.
+                    int shown = IndexOfItem(combo, combo.Items, Convert.ToString(cell.FormattedValue));
+                    if (combo.SelectedIndex != shown)
+                        combo.SelectedIndex = shown;
                     int index = IndexOfItem(combo, combo.Items, value);
                     if (index < 0)
                     {
@@ -210,9 +215,15 @@ namespace RevitHost
                     text.Focus();
                     text.Text = value;
                 }
+                else if (cell is IDataGridViewEditingCell)
+                {
+                    // A check box cell edits in place: Mono's EndEdit takes the editing value.
+                    ((IDataGridViewEditingCell)cell).EditingCellFormattedValue = bool.Parse(value);
+                    grid.NotifyCurrentCellDirty(true);
+                }
                 else
                 {
-                    cell.Value = cell is DataGridViewCheckBoxCell ? (object)bool.Parse(value) : value;
+                    cell.Value = value;
                 }
                 grid.EndEdit();
                 // Leaving the cell: the editing control loses the focus (its Validated handlers run).
@@ -314,11 +325,16 @@ namespace RevitHost
             return "";
         }
 
+        private static string Rgb(Color color)
+        {
+            return color == null || !color.IsValid ? "none" : color.Red + "," + color.Green + "," + color.Blue;
+        }
+
+        /// <summary>The projection line colour of the element's overrides in the active view.</summary>
         private string Overrides(ElementId id)
         {
             View view = uiApp.ActiveUIDocument == null ? null : uiApp.ActiveUIDocument.ActiveView;
-            Color color = view == null ? null : view.GetElementOverrides(id).ProjectionLineColor;
-            return color == null || !color.IsValid ? "none" : color.Red + "," + color.Green + "," + color.Blue;
+            return Rgb(view == null ? null : view.GetElementOverrides(id).ProjectionLineColor);
         }
 
         private string RoomAt(XYZ point)
@@ -337,10 +353,9 @@ namespace RevitHost
             }
             foreach (Wall wall in new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).ToElements().OfType<Wall>())
             {
-                var fl = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic; Curve line = Line.CreateBound((XYZ)typeof(Wall).GetField("mP1", fl).GetValue(wall), (XYZ)typeof(Wall).GetField("mP2", fl).GetValue(wall)); // TEMP
-                Level level = (Level)doc.GetElement(wall.LevelId);
-                XYZ middle = (line.GetEndPoint(0) + line.GetEndPoint(1)) / 2;
-                middle = new XYZ(middle.X, middle.Y, level.Elevation + UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters));
+                // 1 m above the middle of the location line (which is at the level's elevation).
+                Curve line = ((LocationCurve)wall.Location).Curve;
+                XYZ middle = (line.GetEndPoint(0) + line.GetEndPoint(1)) / 2 + new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters));
                 XYZ side = wall.Orientation * wall.Width;
                 Out("wall: " + wall.Id.IntegerValue + " type=" + Q(wall.WallType.Name) + " state=" + Q(Parameter(wall, "SoldaRix_WallState"))
                     + " front=" + RoomAt(middle + side) + " back=" + RoomAt(middle - side) + " color=" + Overrides(wall.Id));
@@ -359,8 +374,7 @@ namespace RevitHost
             }
             foreach (Material material in new FilteredElementCollector(doc).OfClass(typeof(Material)).Cast<Material>())
             {
-                string text = "material: " + material.Id.IntegerValue + " " + Q(material.Name) + " color="
-                    + (material.Color == null || !material.Color.IsValid ? "none" : material.Color.Red + "," + material.Color.Green + "," + material.Color.Blue);
+                string text = "material: " + material.Id.IntegerValue + " " + Q(material.Name) + " color=" + Rgb(material.Color);
                 PropertySetElement set = doc.GetElement(material.ThermalAssetId) as PropertySetElement;
                 if (set != null)
                 {

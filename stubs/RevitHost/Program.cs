@@ -9,9 +9,10 @@
 // The journal is replayed by WinForms timers on the host's message loop: one line per tick. Timers
 // also tick inside modal loops, so a line that blocks in a modal dialog (a command's ShowDialog, a
 // TaskDialog, a message box) lets the following lines run while it waits (Mono does not fire a
-// timer again while its Tick runs: a new timer is started when all are busy). Idling is
-// raised before and after every line, unless a command or an event handler is still running. At the
-// end, the remaining forms are closed, OnShutdown is called and the loop exits.
+// timer again while its Tick runs: each Tick starts another timer). After a line, what
+// the add-in posted (BeginInvoke) runs before the next line starts. Idling is raised between lines
+// (after one, before the next), unless a command or an event handler is still running. At the end,
+// the remaining forms are closed, OnShutdown is called and the loop exits.
 //
 // Journal: one action a line; blank lines and lines starting with # are skipped. Arguments are
 // separated by spaces; quote an argument holding spaces: "Chambre 1". UI actions act on the most
@@ -81,9 +82,6 @@ namespace RevitHost
             }
             Console.OutputEncoding = new UTF8Encoding(false);
             new Host().Run(args[0], args[1], args.Length > 2 ? args[2] : null);
-            Console.Out.Flush();
-            // Threads the add-in may have left must not keep the process alive.
-            Environment.Exit(0);
             return 0;
         }
     }
@@ -96,27 +94,45 @@ namespace RevitHost
         private UIControlledApplication uiControlledApp;
         private UIApplication uiApp;
         private IExternalApplication addIn;
+        private Action startup;
         private Assembly addInAssembly;
         private Document doc;
 
         private string[] lines = new string[0];
         private int next;                 // index of the next journal line to do
         private int attempted = -1;       // line already announced (retried while waiting)
+        private int idled = -1;           // line Idling was raised before
         private DateTime attemptStart;
         private int busy;                 // add-in code running (no Idling then)
         private int ticks;                // nested timer ticks
         private bool finishing, done;
-        private readonly List<Timer> timers = new List<Timer>();
+        private readonly Stack<Timer> idleTimers = new Stack<Timer>();
         private readonly List<Form> forms = new List<Form>();        // in the order they opened
         private readonly HashSet<Form> closed = new HashSet<Form>();
         private int balloonsSeen;
+        private readonly Control invoker = new Control();       // posts after the add-in's posts
+        private int posted;
+        private Form postedForm;
+        private DateTime postedTime;
 
         public void Run(string manifest, string model, string journal)
         {
-            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
-            Application.ThreadException += (s, e) => PrintException(e.Exception);
-            Application.EnableVisualStyles();
+            // What a form's handler throws, called from the message loop.
+            System.Threading.ThreadExceptionEventHandler printException = (s, e) => PrintException(e.Exception);
+            Application.ThreadException += printException;
+            if (journal != null)
+                lines = File.ReadAllLines(journal);
+            // Revit starts inside its message loop: dialogs shown by OnStartup or the events of the
+            // opening are answered by the journal's first lines.
+            startup = () => Start(manifest, model);
+            invoker.CreateControl();
+            StartTimer();
+            Application.Run();
+            Application.ThreadException -= printException;
+        }
 
+        private void Start(string manifest, string model)
+        {
             app = new RevitApplication();
             uiControlledApp = new UIControlledApplication(app);
             uiApp = new UIApplication(app);
@@ -140,11 +156,6 @@ namespace RevitHost
             }
             Watch();
             Idle();
-
-            if (journal != null)
-                lines = File.ReadAllLines(journal);
-            StartTimer();
-            Application.Run();
         }
 
         private void LoadAddIn(string manifest)
@@ -162,11 +173,17 @@ namespace RevitHost
 
         // ---- message loop -------------------------------------------------------------------
 
+        /// <summary>Starts a timer (an idle one, or a new one) to tick while the others' Ticks run.</summary>
         private void StartTimer()
         {
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += Tick;
-            timers.Add(timer);
+            Timer timer;
+            if (idleTimers.Count > 0)
+                timer = idleTimers.Pop();
+            else
+            {
+                timer = new Timer { Interval = 50 };
+                timer.Tick += Tick;
+            }
             timer.Start();
         }
 
@@ -174,9 +191,12 @@ namespace RevitHost
         {
             if (done)
                 return;
+            // One timer runs at a time; the one whose Tick runs is stopped (Mono spins on a due timer
+            // whose Tick is still running).
+            Timer timer = (Timer)sender;
+            timer.Stop();
+            StartTimer();
             ticks++;
-            if (ticks == timers.Count)
-                StartTimer();
             try
             {
                 Step();
@@ -188,12 +208,27 @@ namespace RevitHost
             finally
             {
                 ticks--;
+                idleTimers.Push(timer);
             }
         }
 
         private void Step()
         {
+            if (startup != null)
+            {
+                Action start = startup;
+                startup = null;
+                start();
+                return;
+            }
+            // Nested in a modal loop that is ending (its dialog closed): let it end first.
+            if (ticks > 1 && !Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal))
+                return;
             Watch();
+            // What the last line posted (the add-in's BeginInvoke) runs before the next line, unless
+            // it opened a dialog.
+            if (posted > 0 && Current() == postedForm && (DateTime.Now - postedTime).TotalSeconds < TimeoutSeconds)
+                return;
             if (next >= lines.Length)
             {
                 Finish();
@@ -206,14 +241,18 @@ namespace RevitHost
                 next++;
                 return;
             }
+            if (idled != index)
+            {
+                idled = index;
+                Idle();
+                if (next != index)
+                    return;     // lines were done while Idling's handlers showed a modal dialog
+            }
             if (attempted != index)
             {
                 attempted = index;
                 attemptStart = DateTime.Now;
                 Out("> " + line);
-                Idle();
-                if (next != index)
-                    return;     // lines were done while Idling's handlers showed a modal dialog
             }
             string waiting;
             try
@@ -236,7 +275,10 @@ namespace RevitHost
                 next = index + 1;
             }
             Watch();
-            Idle();
+            posted++;
+            postedForm = Current();
+            postedTime = DateTime.Now;
+            invoker.BeginInvoke(new MethodInvoker(() => posted--));
         }
 
         /// <summary>The line is about to be done: the next ticks go on with the next line.</summary>
@@ -250,7 +292,7 @@ namespace RevitHost
             if (ticks > 1)
             {
                 // Something is still blocked in a modal loop: close its dialog, as Esc would.
-                Form top = Current();
+                Form top = forms.LastOrDefault(f => !f.IsDisposed && f.Visible && f.Modal);
                 if (top != null && closed.Add(top))
                     Guard(top.Close);
                 return;
@@ -258,6 +300,7 @@ namespace RevitHost
             if (finishing)
                 return;
             finishing = true;
+            Idle();
             Out("> end");
             for (int i = forms.Count - 1; i >= 0; i--)
             {
@@ -268,13 +311,12 @@ namespace RevitHost
             if (addIn != null)
                 Guard(() => Out("shutdown: " + addIn.OnShutdown(uiControlledApp)));
             done = true;
-            timers.ForEach(t => t.Stop());
             Application.ExitThread();
         }
 
         private void Idle()
         {
-            if (busy > 0 || doc == null)
+            if (busy > 0 || uiControlledApp == null)
                 return;
             Guard(() => PrintExceptions(uiControlledApp.RaiseIdling(uiApp)));
             Watch();

@@ -41,7 +41,7 @@ namespace Autodesk.Revit.ApplicationServices
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine("Exception dans un gestionnaire de DocumentOpened : " + e.GetType().FullName + ": " + e.Message);
+                        Console.WriteLine("exception: " + e.GetType().FullName + ": " + e.Message);
                     }
                 }
             }

@@ -185,7 +185,7 @@ namespace Autodesk.Revit.DB
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Exception dans l'updater « " + r.Updater.GetUpdaterName() + " » : " + e.GetType().FullName + ": " + e.Message);
+                    Console.WriteLine("exception: " + e.GetType().FullName + ": " + e.Message);
                 }
             }
         }
