@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using SoldaRix.Datas;
+using Xunit;
+using State = SoldaRix.Datas.WallInfo.EParoiState;
+using V1 = SoldaRix.Datas.SoldaRixWallAffectationsDatas;
+using V2 = SoldaRix.Datas.SoldaRixWallAffectationsDatasV2;
+
+namespace SoldaRix.Tests
+{
+    /// <summary>
+    /// The rules the jobs rest on, in-process on the test model (see JobTests), in a fresh stand-in session
+    /// with the add-in's application set up as at start (no updater: the analysis changes only when told).
+    /// </summary>
+    public class RuleTests
+    {
+        static readonly List<string> Rooms = new List<string> { "Chambre", "Séjour", "Salle de bain" };
+
+        static SoldaRixDocument Open()
+        {
+            Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
+            SoldaRixApplication.App = new SoldaRixApplication
+            {
+                RevitControlledApplication = new UIControlledApplication(app),
+                SoldaRixConfigurations = SoldaRixConfigurationData.Deserialize(
+                    "<bimconfig><building name=\"Logement\">" + string.Concat(Rooms.Select(r => "<room>" + r + "</room>")) + "</building></bimconfig>"),
+            };
+            SoldaRixApplication.App.DocumentMgr = new SoldaRixDocumentMgr();
+            SoldaRixDocument document = new SoldaRixDocument(app.OpenDocumentFile(Host.Model));
+            document.Initialise("Logement", new List<string>(), Rooms);
+            return document;
+        }
+
+        static void Change(SoldaRixDocument document, Action change)
+        {
+            using (Transaction t = new Transaction(document.RevitDocument, "test"))
+            {
+                t.Start();
+                change();
+                t.Commit();
+            }
+        }
+
+        static RoomInfo Room(SoldaRixDocument document, string name, string kind = null)
+        {
+            RoomInfo room = document.BatimentAnalyser.FindRoomInfoByName(name);
+            if (kind != null)
+                room.mRoomKind = kind;
+            return room;
+        }
+
+        static WallInfo Wall(SoldaRixDocument document, int id)
+        {
+            return document.BatimentAnalyser.mWalls.Find(w => w.mWall.Id.IntegerValue == id);
+        }
+
+        /// <summary>A new analysis of the wall with the given rooms on its sides.</summary>
+        static WallInfo Sides(SoldaRixDocument document, int id, RoomInfo[] exterior, RoomInfo[] interior)
+        {
+            WallInfo wall = new WallInfo(Wall(document, id).mWall);
+            wall.mExteriorRooms.AddRange(exterior);
+            wall.mInteriorRooms.AddRange(interior);
+            wall.ComputeState();
+            return wall;
+        }
+
+        static string[] Names(IEnumerable<RoomInfo> rooms)
+        {
+            return rooms.Select(r => r.mName).ToArray();
+        }
+
+        [Fact]
+        public void Linking_RoomsToLevelsWallsToTheirSidesOpenAndUnplacedRooms()
+        {
+            SoldaRixBatimentAnalyser analyser = Open().BatimentAnalyser;
+            Assert.Equal(new[] { "Chambre 1", "Chambre 2", "SdB", "Séjour", "Cellier" }, Names(analyser.mLevels.Find(l => l.mLevel.Name == "Niveau 1").mRooms));
+            Assert.Empty(analyser.mLevels.Find(l => l.mLevel.Name == "Niveau 2").mRooms);
+            Assert.Equal("Niveau 1", analyser.FindRoomInfoByName("Chambre 1").mLevel.mLevel.Name);
+            Assert.Null(analyser.FindRoomInfoByName("Réserve").mLevel);
+            Assert.Equal(new[] { "Cellier", "Réserve" }, Names(analyser.mRooms.Where(r => r.mIsOpen)));
+
+            // Interior: the side the wall's Orientation points to.
+            WallInfo wall = analyser.mWalls.Find(w => w.mWall.Id.IntegerValue == 1005);
+            Assert.Equal(new[] { "Chambre 1", "Chambre 2" }, Names(wall.mInteriorRooms));
+            Assert.Equal(new[] { "SdB" }, Names(wall.mExteriorRooms));
+            wall = analyser.mWalls.Find(w => w.mWall.Id.IntegerValue == 1002);
+            Assert.Empty(wall.mInteriorRooms);
+            Assert.Equal(new[] { "Séjour" }, Names(wall.mExteriorRooms));
+            Assert.Equal(new[] { 1000, 1001, 1005, 1006 }, analyser.FindRoomInfoByName("Chambre 1").mWalls.Select(w => w.mWall.Id.IntegerValue).OrderBy(i => i));
+
+            int rooms = 0, typed = 0, open = 0;
+            analyser.CountRoomInfo(ref rooms, ref typed, ref open);
+            Assert.Equal(new[] { 6, 0, 2 }, new[] { rooms, typed, open });
+        }
+
+        [Fact]
+        public void WallStates_FlagsPerSideAndTheParameterInPriorityOrder()
+        {
+            SoldaRixDocument document = Open();
+            RoomInfo chambre1 = Room(document, "Chambre 1", "Chambre"), chambre2 = Room(document, "Chambre 2", "Chambre");
+            RoomInfo sejour = Room(document, "Séjour", "Séjour"), sdb = Room(document, "SdB", "");
+            RoomInfo upstairs = new RoomInfo(chambre2.mRoom) { mRoomKind = "Chambre", mLevel = document.BatimentAnalyser.mLevels.Find(l => l.mLevel.Name == "Niveau 2") };
+
+            // Each side on its own: other kinds across the wall raise nothing.
+            Assert.Equal(State.KStateOK, Sides(document, 1006, new[] { chambre1 }, new[] { sejour }).mState);
+            Assert.Equal(State.KStateOK | State.KStateRoomUnitialized, Sides(document, 1006, new[] { chambre1 }, new[] { sejour, sdb }).mState);
+            Assert.Equal(State.KStateOK | State.kStateMultipleRoomConfigurations, Sides(document, 1006, new[] { chambre1, sejour }, new[] { chambre2 }).mState);
+            Assert.Equal(State.KStateOK | State.kStateMultipleLevels, Sides(document, 1006, new[] { chambre1 }, new[] { chambre2, upstairs }).mState);
+
+            // 0: to link, 1: not concerned or configured, 2: to configure.
+            SoldaRixBatimentAnalyser analyser = document.BatimentAnalyser;
+            Func<WallInfo, string> state = w => { analyser.ApplyWallStateParameter(w, true); return w.GetWallStateParameter(); };
+            Change(document, () =>
+            {
+                Assert.Equal("1", state(Sides(document, 1006, new RoomInfo[0], new[] { sdb })));
+                Assert.Equal("1", state(Sides(document, 1000, new[] { chambre1 }, new[] { sdb })));
+                WallInfo wall = Sides(document, 1006, new[] { chambre1 }, new[] { sdb });
+                wall.IsAffected = true;
+                Assert.Equal("0", state(wall));
+                wall = Sides(document, 1006, new[] { chambre1 }, new[] { chambre2 });
+                Assert.Equal("1", state(wall));
+                wall.IsAffected = false;
+                Assert.Equal("2", state(wall));
+
+                analyser.ApplyWallStateParameter(wall.mWall, "3", true);
+                analyser.ApplyWallStateParameter(wall);
+                Assert.Equal("3", wall.GetWallStateParameter());
+                analyser.ApplyWallStateParameter(wall, true);
+                Assert.Equal("2", wall.GetWallStateParameter());
+            });
+        }
+
+        [Fact]
+        public void NamingRules_UserTextFirstMatchObsoleteDefaultsAndOrder()
+        {
+            Assert.Equal("(?i)^Ch.*bre.*", SoldaRixRoomInitializers.UserToRegExp("Ch*bre*"));
+            Assert.Equal("Ch*bre*", SoldaRixRoomInitializers.RexExpToUser("(?i)^Ch.*bre.*"));
+
+            SoldaRixDocument document = Open();
+            SoldaRixRoomInitializers rules = new SoldaRixRoomInitializers();
+            rules.AddInitializer(new SoldaRixRoomInitializers.RoomInitializer("Chambre", SoldaRixRoomInitializers.UserToRegExp("ch")));
+            rules.AddInitializer(new SoldaRixRoomInitializers.RoomInitializer("Séjour", ".*"));
+            document.Initializers = rules;
+            Change(document, () => SoldaRixRoomInitializers.InitializeRooms(document));
+            Assert.Equal(new[] { "Chambre", "Chambre", "Séjour", "Séjour", "Séjour", "Séjour" }, document.BatimentAnalyser.mRooms.Select(r => r.mRoomKind));
+            Assert.Equal(new[] { 2, 6 }, SoldaRixRoomInitializers.GetRoomInitializerInfos(document).Values);
+
+            // Equal: the same rules in the same order.
+            SoldaRixRoomInitializers same = new SoldaRixRoomInitializers(), reversed = new SoldaRixRoomInitializers();
+            same.Initializers = rules.Initializers;
+            reversed.Initializers = rules.Initializers.Reverse().ToArray();
+            Assert.True(rules.Equals(same));
+            Assert.False(rules.Equals(reversed));
+
+            // Saved default rules naming a room type the typology no longer has: replaced by the defaults.
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SoldaRix", "Logement.xml");
+            document.Initializers = reversed;
+            SoldaRixRoomInitializers.SaveDefaultinitializers(document);
+            Assert.True(reversed.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
+            rules.AddInitializer(new SoldaRixRoomInitializers.RoomInitializer("Garage"));
+            document.Initializers = rules;
+            SoldaRixRoomInitializers.SaveDefaultinitializers(document);
+            SoldaRixRoomInitializers defaults = new SoldaRixRoomInitializers();
+            defaults.InitializeDefault(Rooms);
+            Assert.True(defaults.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void Configuration_FindConfigByExactName()
+        {
+            SoldaRixConfigurationData configurations = SoldaRixConfigurationData.Deserialize(
+                "<bimconfig><building name=\"Logement\"><room>A</room></building><building name=\"Logement\"><room>B</room></building></bimconfig>");
+            Assert.Equal(new[] { "A" }, configurations.FindConfig("Logement").RoomConfigurations);
+            Assert.Null(configurations.FindConfig("logement"));
+            Assert.Null(configurations.FindConfig("Bureaux"));
+        }
+
+        // The walls of the new groups: 1004 and 1005 between Chambre and Séjour either way round, 1002 against
+        // the outside, 1003 in error (an untyped room): left out.
+        static List<WallInfo> Concerned(SoldaRixDocument document)
+        {
+            RoomInfo chambre = Room(document, "Chambre 1", "Chambre"), sejour = Room(document, "Séjour", "Séjour"), sdb = Room(document, "SdB", "");
+            return new List<WallInfo> { Wall(document, 1006), Sides(document, 1004, new[] { chambre }, new[] { sejour }),
+                Sides(document, 1005, new[] { sejour }, new[] { chambre }), Sides(document, 1002, new[] { sejour }, new RoomInfo[0]),
+                Sides(document, 1003, new[] { sdb }, new[] { sejour }) };
+        }
+
+        // Wall 1006 is a "Cloison 72" (72 mm); wall type a: same name, b: another name, 72 mm, c: 98 mm.
+        [Fact]
+        public void AffectationsV1_ClassifiedByNameAndWidthNewGroupsByRoomPair()
+        {
+            SoldaRixDocument document = Open();
+            Func<string, string, int[], V1.WallTypeData> type = (id, name, layers) => new V1.WallTypeData
+            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V1.WallTypeData.WallTypeLayerData { Thickness = t.ToString() }).ToArray() };
+            V1 datas = new V1
+            {
+                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72 }), type("b", "Autre", new[] { 13, 59 }), type("c", "Autre 98", new[] { 98 }) },
+                WallAffectationDatas = new[] { "a", "b", "c", "b,c" }.Select(t => new V1.WallAffectationData { Walls = "1006", WallTypes = t }).ToArray(),
+            };
+            datas.Initialise(document, Concerned(document));
+            Assert.Equal(new[] { V1.WallAffectationData.EAffectationType.kSingleAffected, V1.WallAffectationData.EAffectationType.kSingleNoWidthChange,
+                V1.WallAffectationData.EAffectationType.kMultipleOrWidthChange, V1.WallAffectationData.EAffectationType.kMultipleOrWidthChange },
+                datas.WallAffectationDatas.Take(4).Select(a => a.Type).ToArray());
+            Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Skip(4).Select(a => a.Walls.Trim(',')));
+        }
+
+        [Fact]
+        public void AffectationsV2_ClassifiedByNameAndWidthNewGroupsByRoomPair()
+        {
+            SoldaRixDocument document = Open();
+            Func<string, string, int[], V2.WallTypeData> type = (id, name, layers) => new V2.WallTypeData
+            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V2.WallTypeData.WallTypeLayerData { Thickness = t.ToString() }).ToArray() };
+            V2 datas = new V2
+            {
+                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72 }), type("b", "Autre", new[] { 13, 59 }), type("c", "Autre 98", new[] { 98 }),
+                    type("d", "Vide", new int[0]) },
+                WallAffectationDatas = new[] { "a", "b", "c", "b,c", "d" }.Select(t => new V2.WallAffectationData { Walls = "1006", WallTypes = t }).ToArray(),
+            };
+            datas.Initialise(document, Concerned(document));
+            Assert.Equal(new[] { V2.WallAffectationData.EAffectationType.kSingleAffected, V2.WallAffectationData.EAffectationType.kSingleNoWidthChange,
+                V2.WallAffectationData.EAffectationType.kMultipleOrWidthChange, V2.WallAffectationData.EAffectationType.kMultipleOrWidthChange,
+                V2.WallAffectationData.EAffectationType.kNoAffectations }, datas.WallAffectationDatas.Take(5).Select(a => a.Type).ToArray());
+            Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Skip(5).Select(a => a.Walls.Trim(',')));
+        }
+    }
+}
