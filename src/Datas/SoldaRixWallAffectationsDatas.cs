@@ -811,9 +811,9 @@ namespace SoldaRix.Datas
                         {
                             PropertySetElement tmpAsset = thermalAsset.Duplicate(doc.RevitDocument, inMaterial.Name);
                             ThermalAsset t2 = tmpAsset.GetThermalAsset();
-                            t2.Density = inMaterial.GetDensity();
-                            t2.SpecificHeat = inMaterial.GetSpecificHeat();
-                            t2.ThermalConductivity = inMaterial.GetThermalConductivity();
+                            t2.Density = UnitUtils.ConvertToInternalUnits(inMaterial.GetDensity(), UnitTypeId.KilogramsPerCubicMeter);
+                            t2.SpecificHeat = UnitUtils.ConvertToInternalUnits(inMaterial.GetSpecificHeat(), UnitTypeId.JoulesPerKilogramDegreeCelsius);
+                            t2.ThermalConductivity = UnitUtils.ConvertToInternalUnits(inMaterial.GetThermalConductivity(), UnitTypeId.WattsPerMeterKelvin);
                             t2.Name = inMaterial.Name + "_thermal asset";
                             tmpAsset.SetThermalAsset(t2);
                             material.ThermalAssetId = tmpAsset.Id;

@@ -312,7 +312,6 @@ namespace SoldaRix.Dialogs
             // ValidateBtn
             // 
             this.ValidateBtn.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.ValidateBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.ValidateBtn.FlatStyle = System.Windows.Forms.FlatStyle.System;
             this.ValidateBtn.Location = new System.Drawing.Point(358, 12);
             this.ValidateBtn.Name = "ValidateBtn";

@@ -41,9 +41,10 @@ namespace SoldaRix.Tests
             using (Host host = new Host())
             {
                 host.StartServer();
-                // The same typology again: no question; another one: the question, No keeps the room types, Yes clears them.
+                // The same typology again: no question; another one: the question, No keeps the dialog open and the
+                // room types, Yes clears them.
                 string choose = "command SoldaRix.Commands.SelectBuildingCommand\nset comboBoxBuildings Bureaux\nclick Valider\n";
-                string[] output = host.Run(Logement + DefaultRules + Logement + choose + "click No\nprint\n" + choose + "click Yes\nprint\n");
+                string[] output = host.Run(Logement + DefaultRules + Logement + choose + "click No\nclick Annuler\nprint\n" + choose + "click Yes\nprint\n");
                 OnlyWpfFailures(output);
                 Has(output, "taskdialog: SoldaRix: Attention, une mise en donnée a déjà été réalisée avec une autre typologie", 2);
                 Assert.Equal(new[] { "room: 2000 \"Chambre 1\" level=\"Niveau 1\" type=Chambre color=none",
@@ -201,6 +202,7 @@ namespace SoldaRix.Tests
                 Line(output, "wall: 1006 type=\"Cloison 72/48\" state=1 ");
                 Assert.Equal(new[] { "layer: \"Cloison 72/48\" 0 13 None \"Plaque de plâtre BA13\"", "layer: \"Cloison 72/48\" 1 46 Structure \"Laine de verre\"",
                     "layer: \"Cloison 72/48\" 2 13 None \"Plaque de plâtre BA13\"" }, Lines(output, "layer: \"Cloison 72/48\""));
+                Has(output, " \"Plaque de plâtre BA13\" color=235,235,230 thermal=\"Plaque de plâtre BA13\" conductivity=0.25 density=850 specificHeat=1000");
                 // The lining, flipped to face its room.
                 Line(output, "wall: 1002 type=\"Doublage 13+80\" state=1 front=Séjour back=- ");
                 Line(output, "wall: 1005 type=\"Cloison 72\" ");
