@@ -59,7 +59,6 @@ namespace SoldaRix
         */
         private void Application_ViewActivated(object sender, ViewActivatedEventArgs e)
         {
-            SoldaRixApplication.App.RevitApplication = sender as UIApplication;
 
             SoldaRixDocument soldaRixDocument = FindDocument(e.Document);
             if (soldaRixDocument == null && SoldaRixExtendedStorage.IsSoldaRixDocument(e.Document))
