@@ -10,7 +10,8 @@ export MONO_IOMAP=all
 export HOME="$(mktemp -d)"
 export XDG_CONFIG_HOME="$HOME/.config"
 cd tests/SoldaRix.Tests/bin/Debug/net48
-xvfb-run -a mono "$runner" SoldaRix.Tests.dll -parallel none -noshadow | tee "$HOME/xunit.log"
+# -noreset: Xvfb resets when its last client leaves, and a host started meanwhile finds no display.
+xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" mono "$runner" SoldaRix.Tests.dll -parallel none -noshadow | tee "$HOME/xunit.log"
 status=${PIPESTATUS[0]}
 summary=$(grep -E 'Total: [0-9]+' "$HOME/xunit.log" | tail -n 1)
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
