@@ -93,12 +93,12 @@ namespace SoldaRix.Dialogs
         }
 
         /// <summary>
-        /// Shows the manager modeless, owned by the given window when it is one of this process's
-        /// controls, and without an owner otherwise (Mono gives no main window handle).
+        /// Shows the manager modeless, owned by the given window, and without an owner when there is
+        /// no window or its handle is zero (Mono gives no main window handle).
         /// </summary>
         public new void Show(IWin32Window owner)
         {
-            if (owner == null || Control.FromHandle(owner.Handle) == null)
+            if (owner == null || owner.Handle == IntPtr.Zero)
                 Show();
             else
                 base.Show(owner);
