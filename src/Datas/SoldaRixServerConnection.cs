@@ -99,7 +99,7 @@ namespace SoldaRix.Datas
         }
 
         // -1 stands for no room on that side
-        private static int GetRoomIndex(SoldaRixDocument document, List<RoomInfo> rooms)
+        internal static int GetRoomIndex(SoldaRixDocument document, List<RoomInfo> rooms)
         {
             return rooms.Count > 0 ? document.ConfigurationRoomTypes.IndexOf(rooms[0].mRoomKind) : -1;
         }

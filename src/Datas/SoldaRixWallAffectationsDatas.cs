@@ -717,8 +717,8 @@ namespace SoldaRix.Datas
 
                 // determiner si qu'on a besoin flip le mur
                 // A side without a room counts as -1, as the server's room indexes do.
-                int roomAIndex = wallInfo.mExteriorRooms.Count > 0 ? doc.ConfigurationRoomTypes.IndexOf(wallInfo.mExteriorRooms[0].mRoomKind) : -1;
-                int roomBIndex = wallInfo.mInteriorRooms.Count > 0 ? doc.ConfigurationRoomTypes.IndexOf(wallInfo.mInteriorRooms[0].mRoomKind) : -1;
+                int roomAIndex = SoldaRixServerConnection.GetRoomIndex(doc, wallInfo.mExteriorRooms);
+                int roomBIndex = SoldaRixServerConnection.GetRoomIndex(doc, wallInfo.mInteriorRooms);
                 if (roomAIndex > roomBIndex)
                     wallInfo.mWall.Flip();
             }
