@@ -3,6 +3,7 @@
 // Host hooks, not Revit API: the public constructors of Application (a new session: the schema and updater
 // registries are emptied) and ControlledApplication(Application).
 using System;
+using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
@@ -31,20 +32,7 @@ namespace Autodesk.Revit.ApplicationServices
         public Document OpenDocumentFile(string modelPath)
         {
             Document doc = new Document(this, modelPath);
-            if (DocumentOpened != null)
-            {
-                foreach (EventHandler<DocumentOpenedEventArgs> handler in DocumentOpened.GetInvocationList())
-                {
-                    try
-                    {
-                        handler(this, new DocumentOpenedEventArgs(doc));
-                    }
-                    catch (Exception e)
-                    {
-                        Console.WriteLine("exception: " + e.GetType().FullName + ": " + e.Message);
-                    }
-                }
-            }
+            Handlers.Raise(DocumentOpened, this, new DocumentOpenedEventArgs(doc)).ForEach(Handlers.Report);
             return doc;
         }
     }
@@ -70,6 +58,29 @@ namespace Autodesk.Revit.Creation
         public CategorySet NewCategorySet() => new CategorySet();
         public InstanceBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    internal static class Handlers
+    {
+        // Revit calls each handler on its own and goes on when one throws: returns what they threw.
+        internal static List<Exception> Raise<T>(EventHandler<T> handlers, object sender, T args) where T : EventArgs
+        {
+            List<Exception> errors = new List<Exception>();
+            if (handlers == null)
+                return errors;
+            foreach (EventHandler<T> handler in handlers.GetInvocationList())
+            {
+                try { handler(sender, args); }
+                catch (Exception e) { errors.Add(e); }
+            }
+            return errors;
+        }
+
+        // What an add-in threw, printed as the host prints it.
+        internal static void Report(Exception e) => Console.WriteLine("exception: " + e.GetType().FullName + ": " + e.Message);
     }
 }
 

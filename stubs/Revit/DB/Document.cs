@@ -96,6 +96,13 @@ namespace Autodesk.Revit.DB
             mElements.Add(e);
         }
 
+        // A new element's name: not empty, and no element of its class has it yet.
+        internal void CheckNewName(Type type, string name)
+        {
+            if (string.IsNullOrWhiteSpace(name) || mElements.Any(e => e.GetType() == type && e.mName == name))
+                throw new Exceptions.ArgumentException("Le nom « " + name + " » est déjà utilisé.");
+        }
+
         internal double Elevation(ElementId levelId) => (GetElement(levelId) as Level)?.mElevation ?? 0;
     }
 }

@@ -176,8 +176,7 @@ namespace Autodesk.Revit.DB
         public ElementType Duplicate(string name)
         {
             Ok(0);
-            if (string.IsNullOrWhiteSpace(name) || mDoc.mElements.Any(e => e.GetType() == GetType() && e.mName == name))
-                throw new Exceptions.ArgumentException("Le nom « " + name + " » est déjà utilisé.");
+            mDoc.CheckNewName(GetType(), name);
             ElementType copy = (ElementType)Snapshot();
             copy.mName = name;
             mDoc.AddNew(copy);

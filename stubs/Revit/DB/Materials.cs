@@ -63,8 +63,7 @@ namespace Autodesk.Revit.DB
 
         public static ElementId Create(Document document, string name)
         {
-            if (string.IsNullOrWhiteSpace(name) || document.mElements.OfType<Material>().Any(m => m.mName == name))
-                throw new Exceptions.ArgumentException("Le nom de matériau « " + name + " » est déjà utilisé.");
+            document.CheckNewName(typeof(Material), name);
             Material material = new Material { mName = name };
             document.AddNew(material);
             return material.mId;
@@ -117,8 +116,7 @@ namespace Autodesk.Revit.DB
         public PropertySetElement Duplicate(Document document, string name)
         {
             Ok(0);
-            if (string.IsNullOrWhiteSpace(name) || document.mElements.OfType<PropertySetElement>().Any(p => p.mName == name))
-                throw new Exceptions.ArgumentException("Le nom « " + name + " » est déjà utilisé.");
+            document.CheckNewName(typeof(PropertySetElement), name);
             PropertySetElement copy = new PropertySetElement { mName = name, mAsset = mAsset == null ? null : new ThermalAsset(mAsset) { Name = name } };
             document.AddNew(copy);
             return copy;

@@ -185,7 +185,7 @@ namespace Autodesk.Revit.DB
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("exception: " + e.GetType().FullName + ": " + e.Message);
+                    Handlers.Report(e);
                 }
             }
         }

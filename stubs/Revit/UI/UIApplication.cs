@@ -104,7 +104,7 @@ namespace Autodesk.Revit.UI
         /// <summary>Host hook: raises Idling with uiApp as sender; returns what the handlers threw.</summary>
         public List<Exception> RaiseIdling(UIApplication uiApp)
         {
-            return Raise(Idling, uiApp, new IdlingEventArgs());
+            return Handlers.Raise(Idling, uiApp, new IdlingEventArgs());
         }
 
         /// <summary>
@@ -122,21 +122,7 @@ namespace Autodesk.Revit.UI
             View previous = uiApp.ActiveUIDocument == null ? null : uiApp.ActiveUIDocument.ActiveView;
             uiDoc.ActiveView = view;
             uiApp.ActiveUIDocument = uiDoc;
-            return Raise(ViewActivated, uiApp, new ViewActivatedEventArgs(view.Document, view, previous));
-        }
-
-        // Revit calls each handler on its own and goes on when one throws.
-        private static List<Exception> Raise<T>(EventHandler<T> handlers, object sender, T args) where T : EventArgs
-        {
-            List<Exception> errors = new List<Exception>();
-            if (handlers == null)
-                return errors;
-            foreach (EventHandler<T> handler in handlers.GetInvocationList())
-            {
-                try { handler(sender, args); }
-                catch (Exception e) { errors.Add(e); }
-            }
-            return errors;
+            return Handlers.Raise(ViewActivated, uiApp, new ViewActivatedEventArgs(view.Document, view, previous));
         }
     }
 }
