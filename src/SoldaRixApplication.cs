@@ -474,7 +474,7 @@ namespace SoldaRix
             RibbonPanel aboutPanel = RevitControlledApplication.CreateRibbonPanel(sTabName, sAboutPanelName);
 
             PushButtonData btnData1 = new PushButtonData("cmdAboutSoldaRix", "A Propos", mAssemblyPath, typeof(Commands.SoldaRixLinkCommand).FullName);
-            btnDisplayWallsFilter.AvailabilityClassName = typeof(Commands.SoldaRixLinkCommand).FullName;
+            btnData1.AvailabilityClassName = typeof(Commands.SoldaRixLinkCommand).FullName;
             PushButton btn1 = aboutPanel.AddItem(btnData1) as PushButton;
 
             btn1.LargeImage = NewBitmapImage(mResourcesFolder + "soldarix.png");
@@ -483,7 +483,7 @@ namespace SoldaRix
 
 
             PushButtonData btnData2 = new PushButtonData("cmdSignat", "Fentedor", mAssemblyPath, typeof(Commands.FentedorLinkCommand).FullName);
-            btnDisplayWallsFilter.AvailabilityClassName = typeof(Commands.FentedorLinkCommand).FullName;
+            btnData2.AvailabilityClassName = typeof(Commands.FentedorLinkCommand).FullName;
 
             btnData2.Image = NewBitmapImage(mResourcesFolder + "Logo_Fentedor.png");
 
@@ -495,7 +495,7 @@ namespace SoldaRix
 
 
             PushButtonData btnData3 = new PushButtonData("cmdUrsa", "URSA", mAssemblyPath, typeof(Commands.UrsaLinkCommand).FullName);
-            btnDisplayWallsFilter.AvailabilityClassName = typeof(Commands.UrsaLinkCommand).FullName;
+            btnData3.AvailabilityClassName = typeof(Commands.UrsaLinkCommand).FullName;
 
             btnData3.Image = NewBitmapImage(mResourcesFolder + "Logo_URSA.png");
 
@@ -703,9 +703,11 @@ namespace SoldaRix
             double r = 0.0, g = 0.0, b = 0.0;
             int hi = (int)(h * 360.0);
             double f = v * s;
-            double p = f * (1 - Math.Abs((h / 60) % 2 - 1));
+            // h is in 0..1 and hi its angle in degrees: each 60 degree sector has one channel at
+            // 0 (i), one at f and one at p.
+            double p = f * (1 - Math.Abs((h * 360.0 / 60) % 2 - 1));
             double q = v - f;
-            double i = 1 - (1 - p) * h;
+            double i = 0.0;
 
             if (hi < 60)
             {
@@ -857,6 +859,8 @@ namespace SoldaRix
                     if (rp.Name == typologie)
                     {
                         rp.Visible = true;
+                        // The shown panel is the one ClearRoomTaggerRibbonPanel hides.
+                        mRoomTaggerRibbonPanel = rp;
                         panelAlReadyExists = true;
                     }
                 }
@@ -904,6 +908,9 @@ namespace SoldaRix
                     // Convert bitmap image to bitmap source
                     MemoryStream ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    brush.Dispose();
+                    graphics.Dispose();
+                    bitmap.Dispose();
 
                     BitmapImage bm = new BitmapImage();
 
