@@ -146,9 +146,12 @@ namespace SoldaRix.Commands
                 TaskDialogResult InfosValidationDialog = TaskDialog.Show("SoldaRix", "Voulez-vous sauvegarder ces règles comme règles par défaut pour la configuration " + mSoldaRixDocument.CurrentDocumentBuilding + " ?", TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
                 if (InfosValidationDialog == TaskDialogResult.Yes)
                 {
-                    // The document's rules are saved here, not current. Edits that were never
-                    // applied are only replaced in the document by Apply.
+                    // The edited rules are saved, while the document keeps its rules: they are
+                    // only replaced in the document by Apply.
+                    SoldaRixRoomInitializers applied = mSoldaRixDocument.Initializers;
+                    mSoldaRixDocument.Initializers = current;
                     SoldaRixRoomInitializers.SaveDefaultinitializers(mSoldaRixDocument);
+                    mSoldaRixDocument.Initializers = applied;
                 }
             }
         }
@@ -175,8 +178,8 @@ namespace SoldaRix.Commands
             int nbrRoomsUnaffected = 0;
             int nbrOpenRooms = 0;
             mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbrRooms,ref nbrRoomsUnaffected,ref nbrOpenRooms);
-            // With 10 rooms and 3 unaffected, this gives 10 - 3 = 7. That value is what the label
-            // shows and what the test checks.
+            // CountRoomInfo's second count is the rooms that have a type: with 10 rooms and 3
+            // typed, 10 - 3 = 7 rooms have none.
             int nb_pieces_affectées = nbrRooms - nbrRoomsUnaffected;
             if (nb_pieces_affectées > 0)
             {
@@ -213,8 +216,10 @@ namespace SoldaRix.Commands
             // Count - 1 skips the last row, the grid's new-row placeholder.
             for (int i = 0; i < mAutomaticRoomTaggerDialog.dataGridView.Rows.Count - 1; ++i)
             {
-                // ToString needs a non-null value, so every row taken in needs a pattern cell.
-                string regexp = mAutomaticRoomTaggerDialog.dataGridView.Rows[i].Cells[0].Value.ToString();
+                // A row without a pattern matches no room (its count is 0), so it makes no rule.
+                string regexp = Convert.ToString(mAutomaticRoomTaggerDialog.dataGridView.Rows[i].Cells[0].Value);
+                if (regexp == "")
+                    continue;
                 regexp = SoldaRixRoomInitializers.UserToRegExp(regexp);
 
                 string roomType = "";
@@ -521,9 +526,9 @@ namespace SoldaRix.Commands
             string roomKind = room.mRoomKind;
             if (roomKind != "")
             {
-                // FindString matches by prefix, so it may select a different type that starts with
-                // the current one.
-                int index = SelectRoomKindWindow.TypeListBox.FindString(roomKind);
+                // The whole name is matched, so a type that starts with the current one is not
+                // selected in its place.
+                int index = SelectRoomKindWindow.TypeListBox.FindStringExact(roomKind);
                 if (index != -1)
                 {
                     SelectRoomKindWindow.TypeListBox.SetSelected(index, true);

@@ -137,7 +137,8 @@ namespace SoldaRix.Commands
         string roomType = "?";
         if(roomInfo != null)
         {
-          if (roomInfo != null)
+          // A room without a type shows the "?" entry.
+          if (roomInfo.mRoomKind != "")
           {
             roomType = roomInfo.mRoomKind;
           }
@@ -148,7 +149,7 @@ namespace SoldaRix.Commands
           }
 
           // An open room shows "Pas de limite" in place of its kind. That text is not in the combo
-          // list.
+          // list, so its cell is made a text cell below.
           if (roomIsOpen)
           {
             roomType = "Pas de limite";
@@ -170,6 +171,7 @@ namespace SoldaRix.Commands
 
           if (roomIsOpen)
           {
+            mRoomListTaggerDialog.dataGridView.Rows[row].Cells[2] = new DataGridViewTextBoxCell() { Value = roomType };
             mRoomListTaggerDialog.dataGridView.Rows[row].Cells[2].Style.ForeColor = Color.Red;
             mRoomListTaggerDialog.dataGridView.Rows[row].Cells[2].ErrorText = "SoldaRix ne peut exploiter cette pièce, elle n’est limitée par aucune paroi";
             mRoomListTaggerDialog.dataGridView.Rows[row].Cells[2].ReadOnly = true;
@@ -206,8 +208,8 @@ namespace SoldaRix.Commands
       int nbOfNoCount = 0;
       int nbOfLastRoom = 0;
       mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbOfRoom, ref nbOfNoCount, ref nbOfLastRoom);
-      // Counts rooms still to configure as total minus those SoldaRix does not count. For example,
-      // 10 rooms with 3 uncounted gives 7.
+      // CountRoomInfo's second count is the rooms that have a type, so this counts the rooms still
+      // to configure. For example, 10 rooms with 3 typed gives 7.
       int nbOfNonSpecifiedRooms = nbOfRoom - nbOfNoCount;
 
 
@@ -239,8 +241,10 @@ namespace SoldaRix.Commands
 
     private void DataGrid_SelectedIndexChanged(object sender, System.EventArgs e)
     {
-      // This assumes a current cell exists. Rooms are looked up by the name in column 0, so
-      // duplicate room names resolve to one RoomInfo.
+      // Without a current cell (rows being added, selection cleared) there is no room to select.
+      // Rooms are looked up by the name in column 0, so duplicate room names resolve to one RoomInfo.
+      if (mRoomListTaggerDialog.dataGridView.CurrentCell == null)
+        return;
       int selectedRowIndice = mRoomListTaggerDialog.dataGridView.CurrentCell.RowIndex;
 
       String roomName = mRoomListTaggerDialog.dataGridView[0, selectedRowIndice].Value as System.String;
@@ -265,9 +269,8 @@ namespace SoldaRix.Commands
         if (mComboBox != null)
         {
           string selectedText = mComboBox.SelectedItem as string;
-          // A null SelectedItem (a non-string item) is not equal to "", so it passes this test and
-          // reaches SetRoomKind.
-          if (selectedText != "")
+          // A combo reset to no selection gives a null SelectedItem, which changes nothing.
+          if (!string.IsNullOrEmpty(selectedText))
           {
             String roomName = mRoomListTaggerDialog.dataGridView[0, mRoomListTaggerDialog.dataGridView.CurrentCell.RowIndex].Value as System.String;
             RoomInfo roominfo = mSoldaRixDocument.BatimentAnalyser.FindRoomInfoByName(roomName);

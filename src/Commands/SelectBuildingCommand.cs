@@ -33,6 +33,7 @@ namespace SoldaRix.Commands
 
         Dialogs.SelectBuildingDialog selectBuildingDlg = new Dialogs.SelectBuildingDialog(soldarix);
         System.Windows.Forms.DialogResult res = selectBuildingDlg.ShowDialog();
+        selectBuildingDlg.Dispose();
 
         // The ribbon is only refreshed when the dialog is confirmed. On cancel, a newly created
         // SoldaRix document still stays registered.

@@ -20,7 +20,7 @@ namespace SoldaRix.Commands
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             // The target has no scheme, so the shell decides how to open it.
-            Process.Start("www.product-site.example");
+            Process.Start("www.product-site.example")?.Dispose();
             return Result.Succeeded;
         }
 
@@ -38,7 +38,7 @@ namespace SoldaRix.Commands
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Process.Start("www.partner-one.example");
+            Process.Start("www.partner-one.example")?.Dispose();
             return Result.Succeeded;
         }
 
@@ -56,7 +56,7 @@ namespace SoldaRix.Commands
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Process.Start("www.partner-two.example");
+            Process.Start("www.partner-two.example")?.Dispose();
             return Result.Succeeded;
         }
 

@@ -85,9 +85,11 @@ namespace SoldaRix.Commands
                 {
                     viewLevelWallsMode = true;
                 }
+                selectionDialog.Dispose();
             }
             else
             {
+                selectionDialog.Dispose();
                 return Result.Succeeded;
             }
             
@@ -157,6 +159,7 @@ namespace SoldaRix.Commands
             // is closed.
             Progress.Shown += new System.EventHandler(this.ProgressBarLoaded);
             Progress.ShowDialog();
+            Progress.Dispose();
 
             return Result.Succeeded;
         }
@@ -342,7 +345,7 @@ namespace SoldaRix.Commands
             {
                 title = "Configurer les contre cloisons";
             }
-            mWallListDialog.Name = title;
+            mWallListDialog.Text = title;
             
             bool ret = false;
             if(mWallListDialog.ShowDialog() == DialogResult.OK)
@@ -359,9 +362,9 @@ namespace SoldaRix.Commands
                         wallData.Compute = Convert.ToBoolean(cbCell.Value);
 
                         DataGridViewComboBoxCell comboBoxCell = (DataGridViewComboBoxCell)this.mWallListDialog.dataGridView.Rows[index].Cells[3];
-                        // The stored value is the position of the chosen name in the cell's items.
-                        // IndexOf gives -1 if the value is not among them.
-                        wallData.CurrentWallType = comboBoxCell.Items.IndexOf(comboBoxCell.Value);
+                        // The stored value is the position of the chosen name in the cell's data
+                        // source (its Items stay empty). IndexOf gives -1 if the value is not among them.
+                        wallData.CurrentWallType = ((System.Collections.IList)comboBoxCell.DataSource).IndexOf(comboBoxCell.Value);
                         index++;
                     }
                 }
@@ -430,9 +433,8 @@ namespace SoldaRix.Commands
 
             TaskDialogResult dialogResult = TaskDialogResult.None;
             
-            // Each dialog overwrites dialogResult, so only the answer to the last dialog shown
-            // decides whether to continue. If no flag is set, no dialog appears, the result stays
-            // None and the method returns true.
+            // After a No, no further dialog is shown and the method returns false. If no flag is
+            // set, no dialog appears, the result stays None and the method returns true.
             if ((error & WallInfo.EParoiState.KStateRoomUnitialized) ==
                 WallInfo.EParoiState.KStateRoomUnitialized)
             {
@@ -442,7 +444,7 @@ namespace SoldaRix.Commands
                     "Les cloisons débouchant sur ces pièces ne seront pas configurées.\r\n" +
                     "Souhaitez-vous continuer ?", TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
             }
-            if ((error & WallInfo.EParoiState.kStateMultipleRoomConfigurations) ==
+            if (dialogResult != TaskDialogResult.No && (error & WallInfo.EParoiState.kStateMultipleRoomConfigurations) ==
                 WallInfo.EParoiState.kStateMultipleRoomConfigurations)
             {
                 dialogResult = TaskDialog.Show(
@@ -452,7 +454,7 @@ namespace SoldaRix.Commands
                     "Souhaitez-vous poursuivre en ignorant ces " + wallKindName + " ?  ",
                     TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
             }
-            if ((error & WallInfo.EParoiState.kStateMultipleLevels) ==
+            if (dialogResult != TaskDialogResult.No && (error & WallInfo.EParoiState.kStateMultipleLevels) ==
                 WallInfo.EParoiState.kStateMultipleLevels)
             {
                 dialogResult = TaskDialog.Show(

@@ -85,6 +85,7 @@ namespace SoldaRix.Commands
 
             if (archiRequestDialog.ShowDialog() != DialogResult.OK)
             {
+                archiRequestDialog.Dispose();
                 return Result.Succeeded;
             }
 
@@ -97,6 +98,7 @@ namespace SoldaRix.Commands
             {
                 onlyOnLevelWalls = true;
             }
+            archiRequestDialog.Dispose();
             // Initiate wall list, all interior or exterior walls depending on ExternalWallModes
             mConcernedWalls = new List<WallInfo>();
             foreach (WallInfo wi in mSoldaRixDocument.BatimentAnalyser.mWalls)
@@ -147,6 +149,7 @@ namespace SoldaRix.Commands
             // ProgressBarLoaded calls Close.
             Progress.Shown += ProgressBarLoaded;
             Progress.ShowDialog();
+            Progress.Dispose();
 
             return Result.Succeeded;
         }
@@ -299,7 +302,7 @@ namespace SoldaRix.Commands
             {
                 name = "Configurer les contre cloisons";
             }
-            mWallListDialog.Name = name;
+            mWallListDialog.Text = name;
 
             bool result = false;
             if (mWallListDialog.ShowDialog() == DialogResult.OK)
@@ -317,9 +320,9 @@ namespace SoldaRix.Commands
                         wallAffectationData.Compute = Convert.ToBoolean(checkCell.Value);
                         // Update selected response type
                         DataGridViewComboBoxCell reponseTypeCell = (DataGridViewComboBoxCell)mWallListDialog.dataGridView.Rows[i].Cells[3];
-                        // The choice is stored as an index into the cell's items; a value not in
-                        // the list gives -1.
-                        wallAffectationData.CurrentWallType = reponseTypeCell.Items.IndexOf(reponseTypeCell.Value);
+                        // The choice is stored as an index into the cell's data source (its Items
+                        // stay empty); a value not in the list gives -1.
+                        wallAffectationData.CurrentWallType = ((System.Collections.IList)reponseTypeCell.DataSource).IndexOf(reponseTypeCell.Value);
                         i++;
                     }
                 }
@@ -382,9 +385,8 @@ namespace SoldaRix.Commands
                     }
                 }
             }
-            // Each warning that applies overwrites this value, so only the answer to the last
-            // dialog shown decides. Example: "No" to unconfigured rooms then "Yes" to multiple
-            // levels continues.
+            // After a "No", no further warning is shown and the analysis stops. Example: "No" to
+            // unconfigured rooms stops before the multiple levels warning.
             TaskDialogResult dlgResponse = TaskDialogResult.None;
             if ((state & WallInfo.EParoiState.KStateRoomUnitialized) == WallInfo.EParoiState.KStateRoomUnitialized)
             {
@@ -393,7 +395,7 @@ namespace SoldaRix.Commands
                    "Certaines pièces n’ont pas été configurées.\r\nLes cloisons débouchant sur ces pièces ne seront pas configurées.\r\nSouhaitez-vous continuer ?",
                    TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
             }
-            if ((state & WallInfo.EParoiState.kStateMultipleRoomConfigurations) == WallInfo.EParoiState.kStateMultipleRoomConfigurations)
+            if (dlgResponse != TaskDialogResult.No && (state & WallInfo.EParoiState.kStateMultipleRoomConfigurations) == WallInfo.EParoiState.kStateMultipleRoomConfigurations)
             {
                 dlgResponse = TaskDialog.Show(
                    "Configurer les " + title,
@@ -401,7 +403,7 @@ namespace SoldaRix.Commands
                    TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
 
             }
-            if ((state & WallInfo.EParoiState.kStateMultipleLevels) == WallInfo.EParoiState.kStateMultipleLevels)
+            if (dlgResponse != TaskDialogResult.No && (state & WallInfo.EParoiState.kStateMultipleLevels) == WallInfo.EParoiState.kStateMultipleLevels)
             {
                 dlgResponse = TaskDialog.Show(
                    "Configurer les " + title,

@@ -40,6 +40,30 @@ namespace SoldaRix.Datas
                 ICollection<ElementId> modified = data.GetModifiedElementIds();
                 ICollection<ElementId> deleted = data.GetDeletedElementIds();
 
+                // A deleted element is no longer in the document and reading its Id throws, so the
+                // wrappers whose element is no longer valid are removed first, with the deleted
+                // rooms kept on the levels and on the walls' sides, and the deleted walls kept on
+                // the rooms.
+                if (deleted.Count > 0)
+                {
+                    mWalls.RemoveAll(x => !x.mWall.IsValidObject);
+                    mRooms.RemoveAll(x => !x.mRoom.IsValidObject);
+                    mLevels.RemoveAll(x => !x.mLevel.IsValidObject);
+                    foreach (LevelInfo li in mLevels)
+                    {
+                        li.mRooms.RemoveAll(x => !x.mRoom.IsValidObject);
+                    }
+                    foreach (RoomInfo ri in mRooms)
+                    {
+                        ri.mWalls.RemoveAll(x => !x.mWall.IsValidObject);
+                    }
+                    foreach (WallInfo wi in mWalls)
+                    {
+                        wi.mExteriorRooms.RemoveAll(x => !x.mRoom.IsValidObject);
+                        wi.mInteriorRooms.RemoveAll(x => !x.mRoom.IsValidObject);
+                    }
+                }
+
                 foreach (ElementId id in added)
                 {
                     Element e = data.GetDocument().GetElement(id);
@@ -92,6 +116,9 @@ namespace SoldaRix.Datas
                         RoomInfo ri = mRooms.Find(x => x.mRoom.Id == id);
                         if (ri != null)
                         {
+                            // The room leaves its level's list, which relinking adds it to again.
+                            if (ri.mLevel != null)
+                                ri.mLevel.mRooms.Remove(ri);
                             ri.mLevel = null;
                             ri.mName = ri.mRoom.Name;
                             // Walls bounding a changed room need relinking too, unless already
@@ -106,7 +133,9 @@ namespace SoldaRix.Datas
                                     }
                                 }
                             }
-                            updatedRooms.Add(ri);
+                            // Already there when its level was modified earlier in this update.
+                            if (!updatedRooms.Contains(ri))
+                                updatedRooms.Add(ri);
                         }
                         else
                         {
@@ -122,6 +151,8 @@ namespace SoldaRix.Datas
                         LevelInfo li = mLevels.Find(x => x.mLevel.Id == id);
                         if (li != null)
                         {
+                            // Its rooms are relinked below with the rooms of this update.
+                            updatedRooms.AddRange(li.mRooms.Except(updatedRooms));
                             li.mRooms.Clear();
                             updatedLevels.Add(li);
                         }
@@ -136,8 +167,8 @@ namespace SoldaRix.Datas
                 }
                 foreach (ElementId id in deleted)
                 {
-                    // GetElement on a deleted id usually returns null, so the type tests below can
-                    // fail and the wrapper then stays until a purge or ReInit drops it.
+                    // The wrappers of deleted elements were removed above; GetElement on a deleted
+                    // id returns null, so the type tests below find nothing left to remove.
                     Element e = data.GetDocument().GetElement(id);
                     if (e is Wall)
                     {
@@ -164,8 +195,8 @@ namespace SoldaRix.Datas
                         }
                     }
                 }
-                // Only rooms touched in this update are relinked to levels, while walls are
-                // relinked against every room and wall.
+                // Only rooms touched in this update, or on a level it touched, are relinked to
+                // levels, while walls are relinked against every room and wall.
                 if (added.Count > 0 || modified.Count > 0 || deleted.Count > 0)
                 {
                     RoomAndLevelLinker roomlike = new RoomAndLevelLinker(updatedRooms, mLevels);

@@ -33,7 +33,10 @@ namespace SoldaRix.Datas
                 get { return mName; }
                 set { mName = value; }
             }
+            // Written to XML only through Name and RoomConfigurations.
+            [XmlIgnore]
             public string mName;
+            [XmlIgnore]
             public string[] mRoomConfigurations;
             /// <summary>
             /// Written to XML only through the Options property, as the XmlSerializer ignores

@@ -67,8 +67,9 @@ namespace SoldaRix.Datas
                             using (TextReader tr = new StringReader(ent.Get<string>(s.GetField("SoldaRix_DocumentInitializers"))))
                             {
                                 // Initializers are read first, so a broken initializer string
-                                // throws and leaves the building, options and room types unread.
-                                bbDoc.Initializers = SoldaRixRoomInitializers.Deserialize(tr);
+                                // throws and leaves the building, options and room types unread. A
+                                // document stored without initializers has an empty string: no rules.
+                                bbDoc.Initializers = tr.Peek() == -1 ? new SoldaRixRoomInitializers() : SoldaRixRoomInitializers.Deserialize(tr);
                             }
                             string building = ent.Get<string>(s.GetField("SoldaRix_DocumentBuilding"));
                             string[] options = ent.Get<IList<string>>(s.GetField("SoldaRix_DocumentOptions")).ToArray();
@@ -126,8 +127,8 @@ namespace SoldaRix.Datas
                 entity.Set<String>("SoldaRix_DocumentBuilding", doc.CurrentDocumentBuilding);
                 entity.Set<IList<String>>("SoldaRix_DocumentOptions", doc.CurrentDocumentOptions.ToArray());
                 entity.Set<IList<String>>("SoldaRix_DocumentConfigurationRoomTypes", doc.ConfigurationRoomTypes.ToArray());
-                // With no initializers the field keeps its empty default, which makes the
-                // Deserialize call in Load fail.
+                // With no initializers the field keeps its empty default, which Load reads as no
+                // rules.
                 if (doc.Initializers != null)
                 {
                     StringBuilder sb = new StringBuilder();

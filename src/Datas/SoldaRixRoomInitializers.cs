@@ -108,8 +108,9 @@ namespace SoldaRix.Datas
       mInitializers = new List<RoomInitializer>();
       for(int i = 0; i < inRooms.Count; i++)
 			{
-        // The room type is inserted as-is, so regex characters in it keep their regex meaning.
-        string r = "(?i)^" + inRooms[i] + ".*";
+        // Regex characters in the room type are escaped so that they match themselves; spaces need
+        // no escape and stay readable in the rules dialog.
+        string r = "(?i)^" + Regex.Escape(inRooms[i]).Replace("\\ ", " ") + ".*";
         RoomInitializer ri = new RoomInitializer(inRooms[i], r);
         mInitializers.Add(ri);
       }

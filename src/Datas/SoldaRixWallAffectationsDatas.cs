@@ -92,17 +92,17 @@ namespace SoldaRix.Datas
 
             public double GetThermalConductivity()
             {
-                return System.Double.Parse(this.ThermalConductivity);
+                return System.Double.Parse(this.ThermalConductivity, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             public double GetDensity()
             {
-                return System.Double.Parse(this.Density);
+                return System.Double.Parse(this.Density, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             public double GetSpecificHeat()
             {
-                return System.Double.Parse(this.SpecificHeat);
+                return System.Double.Parse(this.SpecificHeat, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             public Color GetCutColor()
@@ -147,7 +147,7 @@ namespace SoldaRix.Datas
 
                 public double GetThickness()
                 {
-                    return System.Double.Parse(Thickness);
+                    return System.Double.Parse(Thickness, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 
@@ -197,8 +197,8 @@ namespace SoldaRix.Datas
                 }
 
                 /// <summary>
-                /// An unknown type leaves the parameter untouched. Parsing uses the current
-                /// culture.
+                /// An unknown type leaves the parameter untouched. Numbers are read with a '.'
+                /// whatever the user's culture.
                 /// </summary>
                 public void SetValue(Parameter inParam)
                 {
@@ -211,7 +211,7 @@ namespace SoldaRix.Datas
                             inParam.Set(int.Parse(this.Value));
                             break;
                         case "float":
-                            inParam.Set(double.Parse(this.Value));
+                            inParam.Set(double.Parse(this.Value, System.Globalization.CultureInfo.InvariantCulture));
                             break;
                     }
                 }
@@ -388,8 +388,9 @@ namespace SoldaRix.Datas
 
         public void Initialise(SoldaRixDocument doc, List<WallInfo> allConcernedWalls)
         {
+            // With no saved affectation, the concerned walls still make the new groups below.
             if (this.WallAffectationDatas == null)
-                return;
+                this.WallAffectationDatas = new WallAffectationData[0];
             List<WallInfo> allWallInfoUsed = new List<WallInfo>();
             foreach (WallAffectationData data in this.WallAffectationDatas)
             {
@@ -402,28 +403,27 @@ namespace SoldaRix.Datas
                     double realwidth = UnitUtils.ConvertFromInternalUnits(wallInfo[0].mWall.Width, UnitTypeId.Millimeters);
                     string wallTypeName = wallInfo[0].mWall.WallType.Name;
 
-                    // With no wall type the type is kNoAffectations. Control then falls through to
-                    // the else branch below, which overwrites it with kMultipleOrWidthChange.
+                    // With no wall type the type is kNoAffectations.
                     if (allWallTypeData.Count == 0)
                         data.Type = WallAffectationData.EAffectationType.kNoAffectations;
 
-                    if (allWallTypeData.Count == 1)
+                    else if (allWallTypeData.Count == 1)
                     {
                         // The width is the sum of the layer thicknesses in mm, for example 13 +
                         // 100 + 13 = 126. It is stored on the shared WallTypeData, so other
                         // affectations using the same id see the same value.
                         double widthtype = 0;
                         foreach (WallTypeData.WallTypeLayerData lay in allWallTypeData[0].WallTypeLayerDatas)
-                            widthtype += System.Double.Parse(lay.Thickness);
+                            widthtype += System.Double.Parse(lay.Thickness, System.Globalization.CultureInfo.InvariantCulture);
                         allWallTypeData[0].Width = widthtype;
 
                         // A matching name means the wall already carries this type. Otherwise an
                         // equal total width allows a type swap without changing thickness, and any
-                        // other width counts as a change. The widths are doubles compared exactly
-                        // in millimetres.
+                        // other width counts as a change. The widths are in millimetres, equal
+                        // within the rounding of the conversion from feet.
                         if (allWallTypeData[0].Name == wallTypeName)
                             data.Type = WallAffectationData.EAffectationType.kSingleAffected;
-                        else if (realwidth == widthtype)
+                        else if (Math.Abs(realwidth - widthtype) < 0.01)
                             data.Type = WallAffectationData.EAffectationType.kSingleNoWidthChange;
                         else
                             data.Type = WallAffectationData.EAffectationType.kMultipleOrWidthChange;
@@ -435,7 +435,7 @@ namespace SoldaRix.Datas
                         {
                             double widthtype = 0;
                             foreach (WallTypeData.WallTypeLayerData lay in wtd.WallTypeLayerDatas)
-                                widthtype += System.Double.Parse(lay.Thickness);
+                                widthtype += System.Double.Parse(lay.Thickness, System.Globalization.CultureInfo.InvariantCulture);
                             wtd.Width = widthtype;
                         }
                     }
@@ -448,12 +448,12 @@ namespace SoldaRix.Datas
                         if (wallInfo[0].mExteriorRooms.Count > 0)
                             data.RoomAKind = wallInfo[0].mExteriorRooms[0].mRoomKind;
                         else
-                            data.RoomAKind = "Exterieur";
+                            data.RoomAKind = "Extérieur";
 
                         if (wallInfo[0].mInteriorRooms.Count > 0)
                             data.RoomBKind = wallInfo[0].mInteriorRooms[0].mRoomKind;
                         else
-                            data.RoomBKind = "Exterieur";
+                            data.RoomBKind = "Extérieur";
                     }
                 }
             }
@@ -471,9 +471,7 @@ namespace SoldaRix.Datas
                 if (allWallInfoUsed.Find(x => x.mWall.Id == wi.mWall.Id) == null && wi.mState == WallInfo.EParoiState.KStateOK)
                 {
                     string wallRoomAKind, wallRoomBKind;
-                    // Walls with no room on a side get "Extérieur" here. Initialise uses
-                    // "Exterieur" without the accent above, so the two spellings do not compare
-                    // equal.
+                    // Walls with no room on a side get "Extérieur", as the saved affectations above.
                     wallRoomAKind = wi.mExteriorRooms.Count > 0 ? wi.mExteriorRooms[0].mRoomKind : "Extérieur";
                     wallRoomBKind = wi.mInteriorRooms.Count > 0 ? wi.mInteriorRooms[0].mRoomKind : "Extérieur";
 
@@ -536,16 +534,16 @@ namespace SoldaRix.Datas
 
             foreach (WallAffectationData data in this.WallAffectationDatas)
             {
-                // One failing affectation is skipped so that the others still apply; the exception
-                // is discarded.
+                // One failing affectation is skipped so that the others still apply; the user is
+                // told which one failed and why.
                 try 
                 {
                     if (data.Compute)
                         ApplyAffectation(doc, data);
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    System.Windows.Forms.MessageBox.Show("L'affectation " + data.RoomAKind + " / " + data.RoomBKind + " n'a pas pu être appliquée :\n" + e.Message, "Configuration des parois");
                 }
 
                 current += step;
@@ -623,21 +621,21 @@ namespace SoldaRix.Datas
                 foreach (WallTypeData.WallTypeLayerData layer in inType.WallTypeLayerDatas)
                 {
                     double thickness = UnitUtils.Convert(layer.GetThickness(), UnitTypeId.Millimeters, UnitTypeId.Feet);
-                    // A zero thickness becomes 1 foot rather than 1 mm, since the value is already
-                    // in feet here.
+                    // A zero thickness becomes 1 mm, as Revit does not support 0 mm.
                     if (thickness == 0)
-                        thickness = 1;
+                        thickness = UnitUtils.Convert(1, UnitTypeId.Millimeters, UnitTypeId.Feet);
                     MaterialData mat = FindMaterialData(layer.MaterialId);
 
-                    // FindMaterialData can return null for an unknown id, and that throws here.
-                    // RevitMaterialId is only set once CreateMaterial has run for the material.
-                    bool structure = mat.GetStructure();
+                    // An id unknown to the catalogue gives no material: the layer is neither
+                    // structural nor given one. RevitMaterialId is only set once CreateMaterial
+                    // has run for the material.
+                    bool structure = mat != null && mat.GetStructure();
                     // If several layers are structural, the last one wins as the structural
                     // material index.
                     if (structure)
                         structIndex = index;
 
-                    CompoundStructureLayer newLayer = new CompoundStructureLayer(thickness, structure ? MaterialFunctionAssignment.Structure : MaterialFunctionAssignment.None, mat.RevitMaterialId);
+                    CompoundStructureLayer newLayer = new CompoundStructureLayer(thickness, structure ? MaterialFunctionAssignment.Structure : MaterialFunctionAssignment.None, mat != null ? mat.RevitMaterialId : ElementId.InvalidElementId);
                     allLayers.Add(newLayer);
 
                     index++;
@@ -685,11 +683,11 @@ namespace SoldaRix.Datas
                         {
                             ExternalDefinition def = CreateParameter(pr);
 
-                            // The binding is a type binding on the Rooms category, placed in the
+                            // The binding is a type binding on the Walls category, placed in the
                             // Constraints group. The parameter is then searched for again on the
                             // wall type, and it is used only if it is found there.
                             CategorySet cs = doc.RevitDocument.Application.Create.NewCategorySet();
-                            Category acat = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Rooms);
+                            Category acat = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Walls);
                             cs.Insert(acat);
                             TypeBinding typeBinding = doc.RevitDocument.Application.Create.NewTypeBinding(cs);
                             if (doc.RevitDocument.ParameterBindings.Insert(def, typeBinding, BuiltInParameterGroup.PG_CONSTRAINTS))
@@ -800,14 +798,15 @@ namespace SoldaRix.Datas
 
                 var thermalCollector = new FilteredElementCollector(doc.RevitDocument).WherePasses(new ElementClassFilter(typeof(PropertySetElement))).Cast<PropertySetElement>();
 
-                // The first property set element that duplicates without throwing becomes the
-                // template for the thermal asset. Failures move on to the next one.
+                // The first property set element with a thermal asset that duplicates without
+                // throwing becomes the template for the thermal asset. Failures move on to the
+                // next one.
                 foreach (var thermalColl in thermalCollector)
                 {
                     try
                     {
                         thermalAsset = thermalColl as PropertySetElement;
-                        if (thermalAsset != null)
+                        if (thermalAsset != null && thermalAsset.GetThermalAsset() != null)
                         {
                             PropertySetElement tmpAsset = thermalAsset.Duplicate(doc.RevitDocument, inMaterial.Name);
                             ThermalAsset t2 = tmpAsset.GetThermalAsset();

@@ -1,6 +1,7 @@
 using SoldaRix.Dialogs;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -77,8 +78,9 @@ namespace SoldaRix.Datas
 
         public void Initialise(SoldaRixDocument doc, List<WallInfo> allConcernedWalls)
         {
+            // With no saved affectation, the concerned walls still make the new groups below.
             if (WallAffectationDatas == null)
-                return;
+                WallAffectationDatas = new WallAffectationData[0];
 
             // Walls claimed by a saved affectation are collected here, so the second pass skips
             // them and does not regroup them.
@@ -117,9 +119,9 @@ namespace SoldaRix.Datas
                     foreach (WallTypeData.WallTypeLayerData layer in wallTypes[0].WallTypeLayerDatas)
                     {
                         // The width is the sum of the layer thicknesses in millimetres, such as 13
-                        // + 100 + 13 = 126, and it is compared exactly with the current width in
-                        // millimetres.
-                        width += double.Parse(layer.Thickness);
+                        // + 100 + 13 = 126, written with a '.', and it is compared with the current
+                        // width in millimetres within the rounding of the conversion from feet.
+                        width += double.Parse(layer.Thickness, CultureInfo.InvariantCulture);
                     }
                     wallTypes[0].Width = width;
 
@@ -129,7 +131,7 @@ namespace SoldaRix.Datas
                     {
                         data.Type = WallAffectationData.EAffectationType.kSingleAffected;
                     }
-                    else if (currentWidth == width)
+                    else if (Math.Abs(currentWidth - width) < 0.01)
                     {
                         data.Type = WallAffectationData.EAffectationType.kSingleNoWidthChange;
                     }
@@ -147,7 +149,7 @@ namespace SoldaRix.Datas
                         double width = 0;
                         foreach (WallTypeData.WallTypeLayerData layer in def.WallTypeLayerDatas)
                         {
-                            width += double.Parse(layer.Thickness);
+                            width += double.Parse(layer.Thickness, CultureInfo.InvariantCulture);
                         }
                         def.Width = width;
                     }
@@ -166,9 +168,8 @@ namespace SoldaRix.Datas
                     }
                     else
                     {
-                        // Saved affectations use "Exterieur" while new groups below use
-                        // "Extérieur", so the same side can be shown with two spellings.
-                        data.RoomAKind = "Exterieur";
+                        // The same spelling as the new groups below.
+                        data.RoomAKind = "Extérieur";
                     }
 
                     if (wallInfos[0].mInteriorRooms.Count > 0)
@@ -177,7 +178,7 @@ namespace SoldaRix.Datas
                     }
                     else
                     {
-                        data.RoomBKind = "Exterieur";
+                        data.RoomBKind = "Extérieur";
                     }
                 }
             }
@@ -268,8 +269,8 @@ namespace SoldaRix.Datas
             // Apply modif to every wall
             foreach (WallAffectationData affect in WallAffectationDatas)
             {
-                // A failing affectation is skipped without any report, so the others are still
-                // applied and the progress bar still advances.
+                // A failing affectation is skipped, so the others are still applied and the
+                // progress bar still advances; the user is told which one failed and why.
                 try
                 {
                     if (affect.Compute)
@@ -277,8 +278,9 @@ namespace SoldaRix.Datas
                         ApplyAffectation(doc, affect);
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    System.Windows.Forms.MessageBox.Show("L'affectation " + affect.RoomAKind + " / " + affect.RoomBKind + " n'a pas pu être appliquée :\n" + e.Message, "Configuration des parois");
                 }
 
                 progressStatus += percentage;
@@ -394,18 +396,18 @@ namespace SoldaRix.Datas
                     string materialId = layer.MaterialIds[affect.LayerMaterialsIndex[i]];
                     MaterialData materialData = FindMaterialData(materialId);
 
-                    // FindMaterialData returns null for an unknown id, which throws here; the
-                    // material must also have gone through CreateMaterial first so that
-                    // RevitMaterialId is set.
-                    bool isStructure = materialData.GetStructure();
+                    // FindMaterialData returns null for an unknown id: the layer is then neither
+                    // structural nor given a material. The material must also have gone through
+                    // CreateMaterial first so that RevitMaterialId is set.
+                    bool isStructure = materialData != null && materialData.GetStructure();
                     if (isStructure)
                     {
                         structureIndex = i;
                     }
                     CompoundStructureLayer newLayer = new CompoundStructureLayer(
                         thickness,
-                        isStructure ? MaterialFunctionAssignment.Insulation : MaterialFunctionAssignment.None,
-                        materialData.RevitMaterialId);
+                        isStructure ? MaterialFunctionAssignment.Structure : MaterialFunctionAssignment.None,
+                        materialData != null ? materialData.RevitMaterialId : ElementId.InvalidElementId);
                     layers.Add(newLayer);
                     ++i;
                 }
@@ -418,7 +420,7 @@ namespace SoldaRix.Datas
                     if (structureIndex >= 0)
                     {
                         structure.StructuralMaterialIndex = structureIndex;
-                        structure.SetLayerFunction(structureIndex, MaterialFunctionAssignment.Insulation);
+                        structure.SetLayerFunction(structureIndex, MaterialFunctionAssignment.Structure);
                     }
 
                     IDictionary<int, CompoundStructureError> errors = null;
@@ -480,13 +482,12 @@ namespace SoldaRix.Datas
                     // structure; otherwise the wall keeps its old type.
                     walllinfo.mWall.WallType = revitWallType;
 
-                    // Both room lists must be non-empty, or indexing [0] throws. The wall is
-                    // flipped when its exterior side has a room kind that comes later in
-                    // ConfigurationRoomTypes than the interior side. For example, kinds at
-                    // positions 3 and 1 give a flip, and positions 1 and 3 leave the wall as it
-                    // is.
-                    int indexExt = doc.ConfigurationRoomTypes.IndexOf(walllinfo.mExteriorRooms[0].mRoomKind);
-                    int indexInt = doc.ConfigurationRoomTypes.IndexOf(walllinfo.mInteriorRooms[0].mRoomKind);
+                    // The wall is flipped when its exterior side has a room kind that comes later
+                    // in ConfigurationRoomTypes than the interior side; a side without a room
+                    // counts as -1. For example, kinds at positions 3 and 1 give a flip, and
+                    // positions 1 and 3 leave the wall as it is.
+                    int indexExt = SoldaRixServerConnection.GetRoomIndex(doc, walllinfo.mExteriorRooms);
+                    int indexInt = SoldaRixServerConnection.GetRoomIndex(doc, walllinfo.mInteriorRooms);
                     if (indexExt > indexInt)
                     {
                         walllinfo.mWall.Flip();
@@ -522,8 +523,10 @@ namespace SoldaRix.Datas
             // Create or retreive the default shared parameter definition file
             string filePath = ManageDefinitionFile();
 
-            // Open it
-            mOldSharedParameterDefinitionFile = application.SharedParametersFilename;
+            // Open it; the user's file is remembered only if it is not ours, so that an open
+            // within an open (Apply, then ApplyAffectation) keeps it.
+            if (application.SharedParametersFilename != filePath)
+                mOldSharedParameterDefinitionFile = application.SharedParametersFilename;
             application.SharedParametersFilename = filePath;
             mSharedParameterDefinitionFile = application.OpenSharedParameterFile();
 
@@ -587,14 +590,15 @@ namespace SoldaRix.Datas
                 IEnumerable<PropertySetElement> thermalPropsCollector = new FilteredElementCollector(doc.RevitDocument)
                 .WherePasses(new ElementClassFilter(typeof(PropertySetElement))).Cast<PropertySetElement>();
 
-                // Only the first property set that duplicates without an exception is used as a
-                // template; a failure on one property set simply moves on to the next.
+                // Only the first property set with a thermal asset that duplicates without an
+                // exception is used as a template; a failure on one property set simply moves on
+                // to the next.
                 foreach (PropertySetElement pSetElmt in thermalPropsCollector)
                 {
                     try
                     {
                         thermalProps = pSetElmt;
-                        if (thermalProps != null)
+                        if (thermalProps != null && thermalProps.GetThermalAsset() != null)
                         {
                             // The duplicate takes the material's name, so creating it twice with
                             // the same name throws, and the catch then tries the next property
@@ -718,17 +722,17 @@ namespace SoldaRix.Datas
 
             public double GetThermalConductivity()
             {
-                return double.Parse(ThermalConductivity);
+                return double.Parse(ThermalConductivity, CultureInfo.InvariantCulture);
             }
 
             public double GetDensity()
             {
-                return double.Parse(Density);
+                return double.Parse(Density, CultureInfo.InvariantCulture);
             }
 
             public double GetSpecificHeat()
             {
-                return double.Parse(SpecificHeat);
+                return double.Parse(SpecificHeat, CultureInfo.InvariantCulture);
             }
 
             public Autodesk.Revit.DB.Color GetCutColor()
@@ -775,7 +779,7 @@ namespace SoldaRix.Datas
                 public string Thickness { get; set; }
                 public double GetThickness()
                 {
-                    return double.Parse(Thickness);
+                    return double.Parse(Thickness, CultureInfo.InvariantCulture);
                 }
                 [XmlAttribute("structure")]
                 public string Structure { get; set; }
@@ -832,7 +836,7 @@ namespace SoldaRix.Datas
                 {
                     switch (Type)
                     {
-                        case "float": inParam.Set(double.Parse(Value)); break;
+                        case "float": inParam.Set(double.Parse(Value, CultureInfo.InvariantCulture)); break;
                         case "int": inParam.Set(int.Parse(Value)); break;
                         // Enum parameters are created but given no value here.
                         case "enum": break;

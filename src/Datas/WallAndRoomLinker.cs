@@ -64,9 +64,10 @@ namespace SoldaRix.Datas
 
                             XYZ orientation = wall.Orientation;
                             // Probing at twice the wall width from the midpoint clears the wall's
-                            // thickness; for a 0.2 m wall the points are 0.4 m on each side.
-                            var leftPoint = middlept + orientation * 2 * wall.Width;
-                            var rightPoint = middlept - orientation * 2 * wall.Width;
+                            // thickness; for a 0.2 m wall the points are 0.4 m on each side. The
+                            // wall's Orientation points to its exterior side: the right point.
+                            var leftPoint = middlept - orientation * 2 * wall.Width;
+                            var rightPoint = middlept + orientation * 2 * wall.Width;
                             // add a 1 meter height to have the middle section of the wall, which may be highter than the room
                             leftPoint = leftPoint.Add(new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Centimeters)));
                             rightPoint = rightPoint.Add(new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Centimeters)));

@@ -136,13 +136,14 @@ namespace SoldaRix.Dialogs
             mOptionsCB = new List<ComboBox>();
             mOptionsLabels = new List<Label>();
             System.Drawing.Size lSize = mOriginalSize;
+            // The form may shrink back to the base size, from the larger size of an earlier type.
+            this.MinimumSize = mOriginalSize;
 
-            if (inConfiguration.Options.Length == 0)
+            // A type without options has no option elements, so its Options stay null.
+            if (inConfiguration.Options == null || inConfiguration.Options.Length == 0)
             {
+                // No option rows: the form goes back to its base size below.
                 label_options.Hide();
-                // Returns early without restoring the base size, so the form keeps its current
-                // height.
-                return;
             }
             else
             {
@@ -189,9 +190,9 @@ namespace SoldaRix.Dialogs
                             lDefaultIndex = j;
                         }
                         // A value already stored in the document at the same option position wins
-                        // over the configured default; the match is by position, not by option
-                        // name.
-                        if ((mDocument != null) && (mDocument.CurrentDocumentOptions != null) && (mDocument.CurrentDocumentOptions.Count > i))
+                        // over the configured default, for the document's own type only; the match
+                        // is by position, not by option name.
+                        if ((mDocument != null) && (mDocument.CurrentDocumentBuilding == inConfiguration.Name) && (mDocument.CurrentDocumentOptions != null) && (mDocument.CurrentDocumentOptions.Count > i))
                         {
                             if (lOptionData.Values[j].Value == mDocument.CurrentDocumentOptions[i])
                             {
@@ -208,9 +209,9 @@ namespace SoldaRix.Dialogs
                     Controls.Add(lComboBoxOptions);
                     Controls.Add(lLabel);
 
-                    // The form grows 4 pixels more than the combo box height per row, less than
-                    // the 8 pixel extra spacing between rows.
-                    lSize.Height += lComboBoxOptions.Size.Height + 4;
+                    // The form grows by the combo box height plus the 8 pixel spacing between
+                    // rows, as the rows do.
+                    lSize.Height += lComboBoxOptions.Size.Height + 8;
                 }
             }
             Size = lSize;
@@ -230,6 +231,7 @@ namespace SoldaRix.Dialogs
                 for (int i = 0; i < mOptionsCB.Count; ++i)
                 {
                     Controls.Remove(mOptionsCB[i]);
+                    mOptionsCB[i].Dispose();
                 }
             }
             mOptionsCB = null;
@@ -238,6 +240,7 @@ namespace SoldaRix.Dialogs
                 for (int i = 0; i < mOptionsLabels.Count; ++i)
                 {
                     Controls.Remove(mOptionsLabels[i]);
+                    mOptionsLabels[i].Dispose();
                 }
             }
             mOptionsLabels = null;

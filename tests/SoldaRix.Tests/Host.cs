@@ -104,6 +104,8 @@ namespace SoldaRix.Tests
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["HOME"] = Folder;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Folder, ".config");
+            // The add-in's users are French: Revit runs in a French culture (decimal comma).
+            start.EnvironmentVariables["LANG"] = "fr_FR.UTF-8";
             List<string> output = new List<string>();
             using (Process host = Process.Start(start))
             {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 using static SoldaRix.Tests.Host;
 
@@ -11,6 +12,11 @@ namespace SoldaRix.Tests
     /// </summary>
     public class JobTests
     {
+        // Two warnings for the walls of level 1: Chambre 1 without a type, and SdB and Chambre 2 of two types
+        // on the same side of 1004.
+        const string Warnings = "command SoldaRix.Commands.RoomListCommand\ncell dataGridView \"Chambre 1\" Configuration ?\n"
+            + "cell dataGridView SdB Configuration \"Salle de bain\"\nclick buttonClose\nselect\n";
+
         [Fact]
         public void Start_TypologiesFromServerThenFromKeptCopyThenNone()
         {
@@ -77,6 +83,14 @@ namespace SoldaRix.Tests
                     "room: 2002 SdB level=\"Niveau 1\" type=\"Salle de bain\" color=none" }, Lines(output, "room: 2002 "));
                 Assert.Equal(2, Lines(output, "room: 2001 \"Chambre 2\" level=\"Niveau 1\" type=\"\"").Count);
                 Has(output, "taskdialog: SoldaRix: Attention, une mise en donnée a déjà été réalisée");
+
+                // Stored without naming rules: the typology and its room types still come back.
+                string noRules = Path.Combine(host.Folder, "norules.xml");
+                File.WriteAllText(noRules, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(saved),
+                    "<field name=\"SoldaRix_DocumentInitializers\">.*?</field>", "", System.Text.RegularExpressions.RegexOptions.Singleline));
+                output = host.Run("command SoldaRix.Commands.RoomListCommand\ncell dataGridView SdB Configuration \"Salle de bain\"\nclick buttonClose\nprint\n", noRules);
+                OnlyWpfFailures(output);
+                Line(output, "room: 2002 SdB level=\"Niveau 1\" type=\"Salle de bain\"");
             }
         }
 
@@ -114,6 +128,13 @@ namespace SoldaRix.Tests
                 OnlyWpfFailures(output);
                 Line(output, "room: 2002 SdB level=\"Niveau 1\" type=\"Salle de bain\"");
                 Has(output, "taskdialog:", 0);
+
+                // A new row with a type and no pattern makes no rule; rules edited and closed without
+                // Apply are the ones saved as the default.
+                output = host.Run(Logement + "command SoldaRix.Commands.AutomaticRoomConfiguration\ncell dataGridView 7 Configuration Cuisine\n"
+                    + "click button_apply\ncell dataGridView SdB* \"Règles de nommage\" Cel*\nclick button_Close\nclick Yes\n" + Logement + DefaultRules + "print\n");
+                OnlyWpfFailures(output);
+                Line(output, "room: 2004 Cellier level=\"Niveau 1\" type=\"Salle de bain\"");
             }
         }
 
@@ -183,9 +204,16 @@ namespace SoldaRix.Tests
                 Line(output, "wall: 1006 type=" + type + " state=1 ");
                 Line(output, "wall: 1005 type=\"Cloison 72\" state=0 ");
                 Assert.Equal(new[] { "layer: " + type + " 0 13 None \"Plaque de plâtre hydrofuge BA13 H\"",
-                    "layer: " + type + " 1 46 Insulation \"Laine de verre\"", "layer: " + type + " 2 13 None \"Plaque de plâtre BA13\"" },
+                    "layer: " + type + " 1 46 Structure \"Laine de verre\"", "layer: " + type + " 2 13 None \"Plaque de plâtre BA13\"" },
                     Lines(output, "layer: " + type));
                 Has(output, " \"Plaque de plâtre hydrofuge BA13 H\" color=160,200,160 thermal=\"Plaque de plâtre hydrofuge BA13 H\" conductivity=0.25 density=900 specificHeat=1000");
+
+                // No to the first warning stops, though a later one would have been answered Yes.
+                output = host.Run(Logement + DefaultRules + Warnings + "command SoldaRix.Commands.WallConfigurationV2\nclick ValidateBtn\nclick No\n");
+                OnlyWpfFailures(output);
+                Has(output, "taskdialog: Configurer les Cloisons: Certaines pièces n’ont pas été configurées");
+                Has(output, "courent sur plusieurs pièces", 0);
+                Has(output, "form: Configuration des parois", 0);
             }
         }
 
@@ -203,9 +231,16 @@ namespace SoldaRix.Tests
                 Assert.Equal(new[] { "layer: \"Cloison 72/48\" 0 13 None \"Plaque de plâtre BA13\"", "layer: \"Cloison 72/48\" 1 46 Structure \"Laine de verre\"",
                     "layer: \"Cloison 72/48\" 2 13 None \"Plaque de plâtre BA13\"" }, Lines(output, "layer: \"Cloison 72/48\""));
                 Has(output, " \"Plaque de plâtre BA13\" color=235,235,230 thermal=\"Plaque de plâtre BA13\" conductivity=0.25 density=850 specificHeat=1000");
-                // The lining, flipped to face its room.
-                Line(output, "wall: 1002 type=\"Doublage 13+80\" state=1 front=Séjour back=- ");
+                // The lining keeps its exterior side, the side without a room, outwards.
+                Line(output, "wall: 1002 type=\"Doublage 13+80\" state=1 front=- back=Séjour ");
                 Line(output, "wall: 1005 type=\"Cloison 72\" ");
+
+                // No to the first warning stops, though a later one would have been answered Yes.
+                output = host.Run(Logement + DefaultRules + Warnings + "command SoldaRix.Commands.WallConfiguration\nclick ValidateBtn\nclick No\n");
+                OnlyWpfFailures(output);
+                Has(output, "taskdialog: Configurer les Cloisons: Certaines pièces n’ont pas été configurées");
+                Has(output, "courent sur plusieurs pièces", 0);
+                Has(output, "form: Configuration des parois", 0);
             }
         }
 
@@ -242,7 +277,7 @@ namespace SoldaRix.Tests
                 OnlyWpfFailures(output);
                 Line(output, "balloon: Cette parois possède les erreurs suivantes, empêchant soldarix de la configurer : \\n   _ coure sur plusieurs pièces de typologie différentes.");
                 Has(output, "taskdialog: SoldaRix: Cette parois possède les erreurs suivantes :\\n  _ La parois doit délimiter des espaces de même typologie de chaque côté. "
-                    + "Or elle sépare d'un côté des pièces de type Séjour\\n    et de l'autre côté des pièces de type Chambre, Salle de bain\\n");
+                    + "Or elle sépare d'un côté des pièces de type Chambre, Salle de bain\\n    et de l'autre côté des pièces de type Séjour\\n");
             }
         }
 
@@ -254,12 +289,14 @@ namespace SoldaRix.Tests
                 host.StartServer();
                 string[] output = host.Run(Logement + DefaultRules + "rename SdB Buanderie\ncommand SoldaRix.Commands.RoomListCommand\n"
                     + "cell dataGridView Buanderie Configuration Rangement\nclick buttonClose\n"
-                    + "delete 1006\ncommand SoldaRix.Commands.EnableWallsDisplayCommand\nprint\n");
+                    + "delete 1006\ncommand SoldaRix.Commands.EnableWallsDisplayCommand\nprint\ndelete Buanderie\nprint\n");
                 OnlyWpfFailures(output);
                 Line(output, "room: 2002 Buanderie level=\"Niveau 1\" type=Rangement");
                 Has(output, "wall: 1006 ", 0);
-                // The walls display reads every analysed wall: the deleted one is no longer there.
-                Line(output, "wall: 1005 type=\"Cloison 72\" state=2 ");
+                // The walls display reads every analysed wall: the deleted one is no longer there. Once the
+                // room is deleted, its walls' states follow: 1004 to configure, 1005 without a room on a side.
+                Assert.Equal(new[] { "state=2", "state=1" }, Lines(output, "wall: 1005 type=\"Cloison 72\" ").Select(l => l.Split(' ')[4]));
+                Assert.Equal(new[] { "state=0", "state=2" }, Lines(output, "wall: 1004 type=\"Cloison 72\" ").Select(l => l.Split(' ')[4]));
             }
         }
 

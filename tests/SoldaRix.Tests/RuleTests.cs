@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using SoldaRix.Datas;
+using SoldaRix.Dialogs;
 using Xunit;
 using State = SoldaRix.Datas.WallInfo.EParoiState;
 using V1 = SoldaRix.Datas.SoldaRixWallAffectationsDatas;
@@ -14,7 +17,8 @@ namespace SoldaRix.Tests
 {
     /// <summary>
     /// The rules the jobs rest on, in-process on the test model (see JobTests), in a fresh stand-in session
-    /// with the add-in's application set up as at start (no updater: the analysis changes only when told).
+    /// with the add-in's application set up as at start (no updater: the analysis changes only when told),
+    /// in the French culture of its users.
     /// </summary>
     public class RuleTests
     {
@@ -22,6 +26,7 @@ namespace SoldaRix.Tests
 
         static SoldaRixDocument Open()
         {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
             Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
             SoldaRixApplication.App = new SoldaRixApplication
             {
@@ -83,18 +88,36 @@ namespace SoldaRix.Tests
             Assert.Null(analyser.FindRoomInfoByName("Réserve").mLevel);
             Assert.Equal(new[] { "Cellier", "Réserve" }, Names(analyser.mRooms.Where(r => r.mIsOpen)));
 
-            // Interior: the side the wall's Orientation points to.
+            // Exterior: the side the wall's Orientation points to.
             WallInfo wall = analyser.mWalls.Find(w => w.mWall.Id.IntegerValue == 1005);
-            Assert.Equal(new[] { "Chambre 1", "Chambre 2" }, Names(wall.mInteriorRooms));
-            Assert.Equal(new[] { "SdB" }, Names(wall.mExteriorRooms));
+            Assert.Equal(new[] { "Chambre 1", "Chambre 2" }, Names(wall.mExteriorRooms));
+            Assert.Equal(new[] { "SdB" }, Names(wall.mInteriorRooms));
             wall = analyser.mWalls.Find(w => w.mWall.Id.IntegerValue == 1002);
-            Assert.Empty(wall.mInteriorRooms);
-            Assert.Equal(new[] { "Séjour" }, Names(wall.mExteriorRooms));
+            Assert.Empty(wall.mExteriorRooms);
+            Assert.Equal(new[] { "Séjour" }, Names(wall.mInteriorRooms));
             Assert.Equal(new[] { 1000, 1001, 1005, 1006 }, analyser.FindRoomInfoByName("Chambre 1").mWalls.Select(w => w.mWall.Id.IntegerValue).OrderBy(i => i));
 
             int rooms = 0, typed = 0, open = 0;
             analyser.CountRoomInfo(ref rooms, ref typed, ref open);
             Assert.Equal(new[] { 6, 0, 2 }, new[] { rooms, typed, open });
+        }
+
+        [Fact]
+        public void Update_ALevelKeepsItsRoomsOnceWhenARoomOrTheLevelChanges()
+        {
+            // As at start: the SoldaRix document of the active view, followed by the updater.
+            Document revit = Open().RevitDocument;
+            UIApplication ui = new UIApplication(revit.Application) { ActiveAddInId = new AddInId(Guid.NewGuid()) };
+            SoldaRixApplication.App.RevitApplication = ui;
+            SoldaRixApplication.App.RevitControlledApplication.ActivateView(ui, new FilteredElementCollector(revit).OfClass(typeof(View)).Cast<View>().First());
+            SoldaRixDocument document = SoldaRixApplication.App.DocumentMgr.ActiveDocument;
+            new SoldaRixUpdater();
+            LevelInfo level = document.BatimentAnalyser.mLevels.Find(l => l.mLevel.Name == "Niveau 1");
+
+            Change(document, () => Room(document, "SdB").mRoom.Name = "Buanderie");
+            Assert.Equal(new[] { "Chambre 1", "Chambre 2", "Séjour", "Cellier", "Buanderie" }, Names(level.mRooms));
+            Change(document, () => level.mLevel.Name = "Rez-de-chaussée");
+            Assert.Equal(new[] { "Chambre 1", "Chambre 2", "Séjour", "Cellier", "Buanderie" }, Names(level.mRooms));
         }
 
         [Fact]
@@ -178,6 +201,16 @@ namespace SoldaRix.Tests
             Assert.Equal(new[] { "A" }, configurations.FindConfig("Logement").RoomConfigurations);
             Assert.Null(configurations.FindConfig("logement"));
             Assert.Null(configurations.FindConfig("Bureaux"));
+
+            // Written, renamed in the file and read back: the name is its attribute's.
+            using (MemoryStream stream = new MemoryStream())
+            {
+                StreamWriter writer = new StreamWriter(stream);
+                configurations.Serialize(writer);
+                writer.Flush();
+                configurations = SoldaRixConfigurationData.Deserialize(Encoding.UTF8.GetString(stream.ToArray()).Replace("name=\"Logement\"", "name=\"Maison\""));
+            }
+            Assert.Equal(new[] { "A" }, configurations.FindConfig("Maison").RoomConfigurations);
         }
 
         // The walls of the new groups: 1004 and 1005 between Chambre and Séjour either way round, 1002 against
@@ -190,16 +223,17 @@ namespace SoldaRix.Tests
                 Sides(document, 1003, new[] { sdb }, new[] { sejour }) };
         }
 
-        // Wall 1006 is a "Cloison 72" (72 mm); wall type a: same name, b: another name, 72 mm, c: 98 mm.
+        // Wall 1006 is a "Cloison 72" (72 mm); wall type a: same name, b: another name, 72 mm (12.5 + 59.5, read
+        // whatever the culture), c: 98 mm. Without saved affectations, the new groups alone.
         [Fact]
         public void AffectationsV1_ClassifiedByNameAndWidthNewGroupsByRoomPair()
         {
             SoldaRixDocument document = Open();
-            Func<string, string, int[], V1.WallTypeData> type = (id, name, layers) => new V1.WallTypeData
-            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V1.WallTypeData.WallTypeLayerData { Thickness = t.ToString() }).ToArray() };
+            Func<string, string, double[], V1.WallTypeData> type = (id, name, layers) => new V1.WallTypeData
+            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V1.WallTypeData.WallTypeLayerData { Thickness = t.ToString(CultureInfo.InvariantCulture) }).ToArray() };
             V1 datas = new V1
             {
-                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72 }), type("b", "Autre", new[] { 13, 59 }), type("c", "Autre 98", new[] { 98 }) },
+                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72.0 }), type("b", "Autre", new[] { 12.5, 59.5 }), type("c", "Autre 98", new[] { 98.0 }) },
                 WallAffectationDatas = new[] { "a", "b", "c", "b,c" }.Select(t => new V1.WallAffectationData { Walls = "1006", WallTypes = t }).ToArray(),
             };
             datas.Initialise(document, Concerned(document));
@@ -207,18 +241,21 @@ namespace SoldaRix.Tests
                 V1.WallAffectationData.EAffectationType.kMultipleOrWidthChange, V1.WallAffectationData.EAffectationType.kMultipleOrWidthChange },
                 datas.WallAffectationDatas.Take(4).Select(a => a.Type).ToArray());
             Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Skip(4).Select(a => a.Walls.Trim(',')));
+            datas = new V1 { WallTypeDatas = datas.WallTypeDatas };
+            datas.Initialise(document, Concerned(document));
+            Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Select(a => a.Walls.Trim(',')));
         }
 
         [Fact]
         public void AffectationsV2_ClassifiedByNameAndWidthNewGroupsByRoomPair()
         {
             SoldaRixDocument document = Open();
-            Func<string, string, int[], V2.WallTypeData> type = (id, name, layers) => new V2.WallTypeData
-            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V2.WallTypeData.WallTypeLayerData { Thickness = t.ToString() }).ToArray() };
+            Func<string, string, double[], V2.WallTypeData> type = (id, name, layers) => new V2.WallTypeData
+            { Id = id, Name = name, WallTypeLayerDatas = layers.Select(t => new V2.WallTypeData.WallTypeLayerData { Thickness = t.ToString(CultureInfo.InvariantCulture) }).ToArray() };
             V2 datas = new V2
             {
-                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72 }), type("b", "Autre", new[] { 13, 59 }), type("c", "Autre 98", new[] { 98 }),
-                    type("d", "Vide", new int[0]) },
+                WallTypeDatas = new[] { type("a", "Cloison 72", new[] { 72.0 }), type("b", "Autre", new[] { 12.5, 59.5 }), type("c", "Autre 98", new[] { 98.0 }),
+                    type("d", "Vide", new double[0]) },
                 WallAffectationDatas = new[] { "a", "b", "c", "b,c", "d" }.Select(t => new V2.WallAffectationData { Walls = "1006", WallTypes = t }).ToArray(),
             };
             datas.Initialise(document, Concerned(document));
@@ -226,6 +263,46 @@ namespace SoldaRix.Tests
                 V2.WallAffectationData.EAffectationType.kMultipleOrWidthChange, V2.WallAffectationData.EAffectationType.kMultipleOrWidthChange,
                 V2.WallAffectationData.EAffectationType.kNoAffectations }, datas.WallAffectationDatas.Take(5).Select(a => a.Type).ToArray());
             Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Skip(5).Select(a => a.Walls.Trim(',')));
+            datas = new V2 { WallTypeDatas = datas.WallTypeDatas };
+            datas.Initialise(document, Concerned(document));
+            Assert.Equal(new[] { "1004,1005", "1002" }, datas.WallAffectationDatas.Select(a => a.Walls.Trim(',')));
+        }
+
+        [Fact]
+        public void ApplyingWallTypes_LayersParametersOneSidedWallsAndTheUsersSharedParameterFile()
+        {
+            SoldaRixDocument document = Open();
+            Autodesk.Revit.ApplicationServices.Application app = document.RevitDocument.Application;
+            string userFile = Path.Combine(Host.NewFolder(), "user.txt");
+            app.SharedParametersFilename = userFile;
+
+            // V1: a layer without thickness is 1 mm thick; a parameter the wall type lacks is bound to walls and set.
+            V1 v1 = new V1
+            {
+                MaterialDatas = new V1.MaterialData[0],
+                WallTypeDatas = new[] { new V1.WallTypeData { Id = "a", Name = "Cloison 72+0",
+                    WallTypeLayerDatas = new[] { new V1.WallTypeData.WallTypeLayerData { Thickness = "72" }, new V1.WallTypeData.WallTypeLayerData { Thickness = "0" } },
+                    WallTypeParameterDatas = new[] { new V1.WallTypeData.WallTypeParameterData { Name = "Indice acoustique", Type = "string", Value = "B" } } } },
+                WallAffectationDatas = new[] { new V1.WallAffectationData { Walls = "1006", WallTypes = "a", CurrentWallType = 0 } },
+            };
+            Change(document, () => v1.ApplyAffectation(document, v1.WallAffectationDatas[0]));
+            WallType type = Wall(document, 1006).mWall.WallType;
+            Assert.Equal(new[] { 72.0, 1.0 }, type.GetCompoundStructure().GetLayers().Select(l => Math.Round(UnitUtils.ConvertFromInternalUnits(l.Width, UnitTypeId.Millimeters), 3)));
+            Assert.Equal("B", type.Parameters.Cast<Parameter>().Single(p => p.Definition.Name == "Indice acoustique").AsString());
+
+            // V2 on wall 1002, with a room on one side only; then all of it again in one Apply, after which the
+            // user's shared parameter file is set back.
+            V2 v2 = new V2
+            {
+                MaterialDatas = new V2.MaterialData[0],
+                WallTypeDatas = new[] { new V2.WallTypeData { Id = "d", Name = "Doublage 80",
+                    WallTypeLayerDatas = new[] { new V2.WallTypeData.WallTypeLayerData { Thickness = "80", MaterialIds = new[] { "isolant" } } } } },
+                WallAffectationDatas = new[] { new V2.WallAffectationData { Walls = "1002", WallTypes = "d", CurrentWallType = 0, LayerMaterialsIndex = { 0 } } },
+            };
+            Change(document, () => v2.ApplyAffectation(document, v2.WallAffectationDatas[0]));
+            Assert.Equal("Doublage 80", Wall(document, 1002).mWall.WallType.Name);
+            Change(document, () => v2.Apply(document, new ProgressBarDialog(), 0));
+            Assert.Equal(userFile, app.SharedParametersFilename);
         }
     }
 }
