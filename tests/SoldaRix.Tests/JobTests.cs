@@ -12,10 +12,20 @@ namespace SoldaRix.Tests
     /// </summary>
     public class JobTests
     {
-        // Two warnings for the walls of level 1: Chambre 1 without a type, and SdB and Chambre 2 of two types
-        // on the same side of 1004.
-        const string Warnings = "command SoldaRix.Commands.RoomListCommand\ncell dataGridView \"Chambre 1\" Configuration ?\n"
-            + "cell dataGridView SdB Configuration \"Salle de bain\"\nclick buttonClose\nselect\n";
+        /// <summary>
+        /// The wall command on the walls of level 1 with two warnings (Chambre 1 without a type, SdB and Chambre 2
+        /// of two types on the same side of 1004): No to the first one stops, though the second would be answered Yes.
+        /// </summary>
+        static void StopsAtTheFirstNo(Host host, string command)
+        {
+            string[] output = host.Run(Logement + DefaultRules + "command SoldaRix.Commands.RoomListCommand\n"
+                + "cell dataGridView \"Chambre 1\" Configuration ?\ncell dataGridView SdB Configuration \"Salle de bain\"\nclick buttonClose\nselect\n"
+                + "command " + command + "\nclick ValidateBtn\nclick No\n");
+            OnlyWpfFailures(output);
+            Has(output, "taskdialog: Configurer les Cloisons: Certaines pièces n’ont pas été configurées");
+            Has(output, "courent sur plusieurs pièces", 0);
+            Has(output, "form: Configuration des parois", 0);
+        }
 
         [Fact]
         public void Start_TypologiesFromServerThenFromKeptCopyThenNone()
@@ -208,12 +218,7 @@ namespace SoldaRix.Tests
                     Lines(output, "layer: " + type));
                 Has(output, " \"Plaque de plâtre hydrofuge BA13 H\" color=160,200,160 thermal=\"Plaque de plâtre hydrofuge BA13 H\" conductivity=0.25 density=900 specificHeat=1000");
 
-                // No to the first warning stops, though a later one would have been answered Yes.
-                output = host.Run(Logement + DefaultRules + Warnings + "command SoldaRix.Commands.WallConfigurationV2\nclick ValidateBtn\nclick No\n");
-                OnlyWpfFailures(output);
-                Has(output, "taskdialog: Configurer les Cloisons: Certaines pièces n’ont pas été configurées");
-                Has(output, "courent sur plusieurs pièces", 0);
-                Has(output, "form: Configuration des parois", 0);
+                StopsAtTheFirstNo(host, "SoldaRix.Commands.WallConfigurationV2");
             }
         }
 
@@ -235,12 +240,7 @@ namespace SoldaRix.Tests
                 Line(output, "wall: 1002 type=\"Doublage 13+80\" state=1 front=- back=Séjour ");
                 Line(output, "wall: 1005 type=\"Cloison 72\" ");
 
-                // No to the first warning stops, though a later one would have been answered Yes.
-                output = host.Run(Logement + DefaultRules + Warnings + "command SoldaRix.Commands.WallConfiguration\nclick ValidateBtn\nclick No\n");
-                OnlyWpfFailures(output);
-                Has(output, "taskdialog: Configurer les Cloisons: Certaines pièces n’ont pas été configurées");
-                Has(output, "courent sur plusieurs pièces", 0);
-                Has(output, "form: Configuration des parois", 0);
+                StopsAtTheFirstNo(host, "SoldaRix.Commands.WallConfiguration");
             }
         }
 
