@@ -295,20 +295,20 @@ namespace SoldaRix
             infos.TooltipText = "SoldaRix Informations";
             infos.IsFavorite = true;
             infos.IsNew = true;
-            infos.ResultClicked += ri_ResultClicked;
+            infos.ResultClicked += ErrorBalloon_ResultClicked;
 
             Autodesk.Windows.ComponentManager.InfoCenterPaletteManager.ShowBalloon(infos);
         }
 
         /*
-        *  Function:  ri_ResultClicked
+        *  Function:  ErrorBalloon_ResultClicked
         *  --------------------
         *  Called when a user click on a information balloon.
         *  Automatically display more detailed explanation if needed.
         *
         *  returns: void
         */
-        void ri_ResultClicked(object sender, Autodesk.Internal.InfoCenter.ResultClickEventArgs e)
+        void ErrorBalloon_ResultClicked(object sender, Autodesk.Internal.InfoCenter.ResultClickEventArgs e)
         {
             if(mCurrentSelectedErrorWall != null)
             {
@@ -444,12 +444,12 @@ namespace SoldaRix
 
               
 
-            PushButtonData btnWallConfigTwoData = new PushButtonData("cmdWallConfigv2", "Configurer les \ncloisons", mAssemblyPath, typeof(Commands.WallConfigurationV2).FullName);
-            btnWallConfigTwoData.AvailabilityClassName = typeof(Commands.WallConfigurationV2).FullName;
-            PushButton wcVTwo = mToolRibbonPanel.AddItem(btnWallConfigTwoData) as PushButton;
-            wcVTwo.ToolTip = "Configuration des cloisons avec le nouveau systeme";
+            PushButtonData btnWallConfigV2Data = new PushButtonData("cmdWallConfigv2", "Configurer les \ncloisons", mAssemblyPath, typeof(Commands.WallConfigurationV2).FullName);
+            btnWallConfigV2Data.AvailabilityClassName = typeof(Commands.WallConfigurationV2).FullName;
+            PushButton wallConfigV2 = mToolRibbonPanel.AddItem(btnWallConfigV2Data) as PushButton;
+            wallConfigV2.ToolTip = "Configuration des cloisons avec le nouveau systeme";
 
-            wcVTwo.LargeImage = NewBitmapImage(mResourcesFolder + "wall_config_V2.png");
+            wallConfigV2.LargeImage = NewBitmapImage(mResourcesFolder + "wall_config_V2.png");
 
             PushButtonData btnDisplayRoomsFilter = new PushButtonData("cmdDisplayRoomsFilters", "Afficher les pièces", mAssemblyPath, typeof(Commands.EnableRoomsDisplayCommand).FullName);
             btnDisplayRoomsFilter.AvailabilityClassName = typeof(Commands.EnableRoomsDisplayCommand).FullName;
@@ -473,41 +473,41 @@ namespace SoldaRix
             // Links panel
             RibbonPanel aboutPanel = RevitControlledApplication.CreateRibbonPanel(sTabName, sAboutPanelName);
 
-            PushButtonData btnData1 = new PushButtonData("cmdAboutSoldaRix", "A Propos", mAssemblyPath, typeof(Commands.SoldaRixLinkCommand).FullName);
-            btnData1.AvailabilityClassName = typeof(Commands.SoldaRixLinkCommand).FullName;
-            PushButton btn1 = aboutPanel.AddItem(btnData1) as PushButton;
+            PushButtonData btnAboutData = new PushButtonData("cmdAboutSoldaRix", "A Propos", mAssemblyPath, typeof(Commands.SoldaRixLinkCommand).FullName);
+            btnAboutData.AvailabilityClassName = typeof(Commands.SoldaRixLinkCommand).FullName;
+            PushButton aboutBtn = aboutPanel.AddItem(btnAboutData) as PushButton;
 
-            btn1.LargeImage = NewBitmapImage(mResourcesFolder + "soldarix.png");
+            aboutBtn.LargeImage = NewBitmapImage(mResourcesFolder + "soldarix.png");
 
-            btn1.ToolTip = "Ouvrir le site www.editeur.example dans un navigateur";
-
-
-            PushButtonData btnData2 = new PushButtonData("cmdSignat", "Fentedor", mAssemblyPath, typeof(Commands.FentedorLinkCommand).FullName);
-            btnData2.AvailabilityClassName = typeof(Commands.FentedorLinkCommand).FullName;
-
-            btnData2.Image = NewBitmapImage(mResourcesFolder + "Logo_Fentedor.png");
-
-            btnData2.LargeImage = btnData2.Image;
-
-            btnData2.ToolTipImage = NewBitmapImage(mResourcesFolder + "Logo_Fentedor_tt.png"); ;
-
-            btnData2.ToolTip = "Ouvrir le site www.partenaire-un.example dans un navigateur";
+            aboutBtn.ToolTip = "Ouvrir le site www.editeur.example dans un navigateur";
 
 
-            PushButtonData btnData3 = new PushButtonData("cmdUrsa", "URSA", mAssemblyPath, typeof(Commands.UrsaLinkCommand).FullName);
-            btnData3.AvailabilityClassName = typeof(Commands.UrsaLinkCommand).FullName;
+            PushButtonData btnFentedorData = new PushButtonData("cmdSignat", "Fentedor", mAssemblyPath, typeof(Commands.FentedorLinkCommand).FullName);
+            btnFentedorData.AvailabilityClassName = typeof(Commands.FentedorLinkCommand).FullName;
 
-            btnData3.Image = NewBitmapImage(mResourcesFolder + "Logo_URSA.png");
+            btnFentedorData.Image = NewBitmapImage(mResourcesFolder + "Logo_Fentedor.png");
 
-            btnData3.LargeImage = btnData3.Image;
+            btnFentedorData.LargeImage = btnFentedorData.Image;
 
-            btnData3.ToolTipImage = NewBitmapImage(mResourcesFolder + "Logo_URSA_tt.png"); ;
+            btnFentedorData.ToolTipImage = NewBitmapImage(mResourcesFolder + "Logo_Fentedor_tt.png");
 
-            btnData3.ToolTip = "Ouvrir le site www.partenaire-deux.example dans un navigateur";
+            btnFentedorData.ToolTip = "Ouvrir le site www.partenaire-un.example dans un navigateur";
 
 
-            aboutPanel.AddItem(btnData2);
-            aboutPanel.AddItem(btnData3);
+            PushButtonData btnUrsaData = new PushButtonData("cmdUrsa", "URSA", mAssemblyPath, typeof(Commands.UrsaLinkCommand).FullName);
+            btnUrsaData.AvailabilityClassName = typeof(Commands.UrsaLinkCommand).FullName;
+
+            btnUrsaData.Image = NewBitmapImage(mResourcesFolder + "Logo_URSA.png");
+
+            btnUrsaData.LargeImage = btnUrsaData.Image;
+
+            btnUrsaData.ToolTipImage = NewBitmapImage(mResourcesFolder + "Logo_URSA_tt.png");
+
+            btnUrsaData.ToolTip = "Ouvrir le site www.partenaire-deux.example dans un navigateur";
+
+
+            aboutPanel.AddItem(btnFentedorData);
+            aboutPanel.AddItem(btnUrsaData);
 
         }
 
@@ -585,16 +585,16 @@ namespace SoldaRix
         public void UpdatePanelButtons()
         {
             int nbTotal = 0;
-            int nbUnintialized = 0;
-            int nbLocked = 0;
+            int nbTyped = 0;
+            int nbOpen = 0;
 
             if (DocumentMgr.ActiveDocument != null)
             {
-                DocumentMgr.ActiveDocument.BatimentAnalyser.CountRoomInfo(ref nbTotal, ref nbUnintialized, ref nbLocked);
+                DocumentMgr.ActiveDocument.BatimentAnalyser.CountRoomInfo(ref nbTotal, ref nbTyped, ref nbOpen);
 
             }
 
-            int nbInitialized = nbTotal - nbUnintialized;
+            int nbUntyped = nbTotal - nbTyped;
 
             foreach (RibbonItem item in mToolRibbonPanel.GetItems())
             {
@@ -603,7 +603,7 @@ namespace SoldaRix
                 if (item.Name == "cmdRoomListButton")
                 {
 
-                    if (nbInitialized > 0)
+                    if (nbUntyped > 0)
                     {
                         btn.LargeImage = NewBitmapImage(mResourcesFolder + "room_list.png");
                     }
@@ -614,11 +614,11 @@ namespace SoldaRix
 
                 }
 
-                bool wpRoomIsInitialized = false;
+                bool wallConfigIsInitialized = false;
                 if (item.Name == "cmdWallConfig")
                 {
 
-                    if (wpRoomIsInitialized == false)
+                    if (wallConfigIsInitialized == false)
                     {
                         btn.LargeImage = NewBitmapImage(mResourcesFolder + "wall_config.png");
                     }
@@ -629,11 +629,11 @@ namespace SoldaRix
 
                 }
 
-                bool uWallIsInitialized = false;
+                bool exWallConfigIsInitialized = false;
                 if (item.Name == "cmdExWallConfig")
                 {
 
-                    if (uWallIsInitialized == false)
+                    if (exWallConfigIsInitialized == false)
                     {
                         btn.LargeImage = NewBitmapImage(mResourcesFolder + "exwall_config.png");
                     }
@@ -842,7 +842,7 @@ namespace SoldaRix
                 typologie = DocumentMgr.ActiveDocument.CurrentDocumentBuilding;
             }
 
-            bool panelAlReadyExists = false;
+            bool panelAlreadyExists = false;
 
             if (RevitControlledApplication.GetRibbonPanels() != null)
             {
@@ -854,19 +854,19 @@ namespace SoldaRix
                     }
                 }
 
-                foreach (RibbonPanel rp in RevitControlledApplication.GetRibbonPanels("SoldaRix"))
+                foreach (RibbonPanel rp in RevitControlledApplication.GetRibbonPanels(sTabName))
                 {
                     if (rp.Name == typologie)
                     {
                         rp.Visible = true;
                         // The shown panel is the one ClearRoomTaggerRibbonPanel hides.
                         mRoomTaggerRibbonPanel = rp;
-                        panelAlReadyExists = true;
+                        panelAlreadyExists = true;
                     }
                 }
             }
 
-            if (panelAlReadyExists == false)
+            if (panelAlreadyExists == false)
             {
                 mRoomPanelName = typologie;
                 mRoomTaggerRibbonPanel = RevitControlledApplication.CreateRibbonPanel(sTabName, mRoomPanelName);
@@ -885,9 +885,9 @@ namespace SoldaRix
 
                 int index = 0;
  
-                SplitButtonData btnLogging = new SplitButtonData("Configurations", "Configurations");
+                SplitButtonData btnConfigurationsData = new SplitButtonData("Configurations", "Configurations");
 
-                SplitButton LoggingBtn = mRoomTaggerRibbonPanel.AddItem(btnLogging) as SplitButton;
+                SplitButton configurationsBtn = mRoomTaggerRibbonPanel.AddItem(btnConfigurationsData) as SplitButton;
 
                 Random rnd = new Random(42);
 
@@ -921,16 +921,16 @@ namespace SoldaRix
 
 
 
-                    string commandName = "SoldaRix.Commands.RibbonPanelRoomTypeChangedCommand_" + ((int)(index + 1)).ToString();
+                    string commandName = "SoldaRix.Commands.RibbonPanelRoomTypeChangedCommand_" + (index + 1).ToString();
 
                     //Build split button
-                    PushButtonData btnLoggingTtl = new PushButtonData(configuration, configuration, mAssemblyPath, commandName);
+                    PushButtonData btnRoomTypeData = new PushButtonData(configuration, configuration, mAssemblyPath, commandName);
                     
-                    PushButton ttlBtn = LoggingBtn.AddPushButton(btnLoggingTtl);
+                    PushButton roomTypeBtn = configurationsBtn.AddPushButton(btnRoomTypeData);
 
-                    ttlBtn.ToolTip = "Commande pour tagguer une pièce avec ce type.";
+                    roomTypeBtn.ToolTip = "Commande pour tagguer une pièce avec ce type.";
 
-                    ttlBtn.LargeImage = bm;
+                    roomTypeBtn.LargeImage = bm;
 
                     index++;
                 }
