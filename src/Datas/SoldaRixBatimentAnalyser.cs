@@ -199,10 +199,10 @@ namespace SoldaRix.Datas
                 // levels, while walls are relinked against every room and wall.
                 if (added.Count > 0 || modified.Count > 0 || deleted.Count > 0)
                 {
-                    RoomAndLevelLinker roomlike = new RoomAndLevelLinker(updatedRooms, mLevels);
-                    roomlike.MakeLinks();
-                    WallAndRoomLinker wallrooml = new WallAndRoomLinker(mRooms, mWalls, data.GetDocument());
-                    wallrooml.MakeLinks();
+                    RoomAndLevelLinker roomLinker = new RoomAndLevelLinker(updatedRooms, mLevels);
+                    roomLinker.MakeLinks();
+                    WallAndRoomLinker wallLinker = new WallAndRoomLinker(mRooms, mWalls, data.GetDocument());
+                    wallLinker.MakeLinks();
                     ApplyWallStateParameters();
                 }
                 // Cleared even when nothing changed, since an empty update leaves the lists
@@ -226,10 +226,10 @@ namespace SoldaRix.Datas
             GetAllLevels();
             GetAllRooms();
             GetAllWalls();
-            RoomAndLevelLinker roomlike = new RoomAndLevelLinker(mRooms, mLevels);
-            roomlike.MakeLinks();
-            WallAndRoomLinker wallrooml = new WallAndRoomLinker(mRooms, mWalls, Document.RevitDocument);
-            wallrooml.MakeLinks();
+            RoomAndLevelLinker roomLinker = new RoomAndLevelLinker(mRooms, mLevels);
+            roomLinker.MakeLinks();
+            WallAndRoomLinker wallLinker = new WallAndRoomLinker(mRooms, mWalls, Document.RevitDocument);
+            wallLinker.MakeLinks();
             NeedUpdate = false;
         }
 
@@ -244,9 +244,8 @@ namespace SoldaRix.Datas
                     break;
                 }
             }
-            // A parameter already set to "3" is left as is unless force is true. The single |
-            // evaluates both sides, with the same result as ||.
-            if (curP != null && curP.AsString() != value && (curP.AsString() != "3") | force)
+            // A parameter already set to "3" is left as is unless force is true.
+            if (curP != null && curP.AsString() != value && (curP.AsString() != "3" || force))
             {
                 curP.Set(value);
             }
@@ -314,8 +313,8 @@ namespace SoldaRix.Datas
         private void GetAllRooms()
         {
             mRooms = new List<RoomInfo>();
-            FilteredElementCollector levelCollector = new FilteredElementCollector(Document.RevitDocument);
-            ICollection<Element> rooms = levelCollector.OfCategory(BuiltInCategory.OST_Rooms).ToElements();
+            FilteredElementCollector roomCollector = new FilteredElementCollector(Document.RevitDocument);
+            ICollection<Element> rooms = roomCollector.OfCategory(BuiltInCategory.OST_Rooms).ToElements();
             foreach (Element e in rooms)
             {
                 Room revitR = e as Room;
@@ -330,8 +329,8 @@ namespace SoldaRix.Datas
         private void GetAllWalls()
         {
             mWalls = new List<WallInfo>();
-            FilteredElementCollector levelCollector = new FilteredElementCollector(Document.RevitDocument);
-            ICollection<Element> walls = levelCollector.OfCategory(BuiltInCategory.OST_Walls).ToElements();
+            FilteredElementCollector wallCollector = new FilteredElementCollector(Document.RevitDocument);
+            ICollection<Element> walls = wallCollector.OfCategory(BuiltInCategory.OST_Walls).ToElements();
             foreach (Element e in walls)
             {
                 Wall revitW = e as Wall;
@@ -371,7 +370,7 @@ namespace SoldaRix.Datas
             nbRooms = mRooms.Count;
             // A room counts as typed when its kind is a non-empty string.
             nbTypedRooms = mRooms.Count(x => x.mRoomKind.Length > 0); // room initialized
-            nbOpenRooms = mRooms.Count(x => x.mIsOpen); // room initialized and to be open
+            nbOpenRooms = mRooms.Count(x => x.mIsOpen); // open rooms
         }
 
         public List<RoomInfo> mRooms;

@@ -57,10 +57,10 @@ namespace SoldaRix.Datas
                         if (wallInfo != null)
                         {
                             var p0 = bseg.GetCurve().GetEndPoint(0);
-                            var p1 = bseg.GetCurve().GetEndPoint(1) - p0;
+                            var segment = bseg.GetCurve().GetEndPoint(1) - p0;
                             // Midpoint of the segment; for a 4 m segment it lies 2 m from its
                             // start.
-                            var middlept = p0 + (p1 / 2);
+                            var middlept = p0 + (segment / 2);
 
                             XYZ orientation = wall.Orientation;
                             // Probing at twice the wall width from the midpoint clears the wall's
@@ -72,23 +72,23 @@ namespace SoldaRix.Datas
                             leftPoint = leftPoint.Add(new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Centimeters)));
                             rightPoint = rightPoint.Add(new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Centimeters)));
 
-                            var room = wall.Document.GetRoomAtPoint(leftPoint);
-                            var room2 = wall.Document.GetRoomAtPoint(rightPoint);
-                            if (room != null)
+                            var leftRoom = wall.Document.GetRoomAtPoint(leftPoint);
+                            var rightRoom = wall.Document.GetRoomAtPoint(rightPoint);
+                            if (leftRoom != null)
                             {
                                 // Rooms found at a probe point but missing from the list given to
                                 // the linker are ignored.
-                                var rinfo = mRooms.Find(x => x.mRoom.Id == room.Id);
-                                if (rinfo != null && wallInfo.mInteriorRooms.Find(x => x.mRoom.Id == room.Id) == null)
+                                var rinfo = mRooms.Find(x => x.mRoom.Id == leftRoom.Id);
+                                if (rinfo != null && wallInfo.mInteriorRooms.Find(x => x.mRoom.Id == leftRoom.Id) == null)
                                 {
                                     wallInfo.mInteriorRooms.Add(rinfo);
                                     rinfo.AddWall(wallInfo);
                                 }
                             }
-                            if (room2 != null)
+                            if (rightRoom != null)
                             {
-                                var rinfo = mRooms.Find(x => x.mRoom.Id == room2.Id);
-                                if (rinfo != null && wallInfo.mExteriorRooms.Find(x => x.mRoom.Id == room2.Id) == null)
+                                var rinfo = mRooms.Find(x => x.mRoom.Id == rightRoom.Id);
+                                if (rinfo != null && wallInfo.mExteriorRooms.Find(x => x.mRoom.Id == rightRoom.Id) == null)
                                 {
                                     wallInfo.mExteriorRooms.Add(rinfo);
                                     rinfo.AddWall(wallInfo);
