@@ -34,10 +34,8 @@ namespace SoldaRix.Datas
                 {
                     if (s.SchemaName == "SoldaRix_DocumentDataSchema")
                     {
-                        Entity ent = new Entity(s);
-                        // GetEntity replaces the empty entity built on the line above. An element
-                        // without data yields an entity for which IsValid is false.
-                        ent = doc.ProjectInformation.GetEntity(s);
+                        // An element without data yields an entity for which IsValid is false.
+                        Entity ent = doc.ProjectInformation.GetEntity(s);
                         if (ent.IsValid())
                         {
                             string building = ent.Get<string>(s.GetField("SoldaRix_DocumentBuilding"));
@@ -52,7 +50,7 @@ namespace SoldaRix.Datas
         }
 
         //! Load schema information and store inside SoldaRixDocument
-        static public void Load(SoldaRixDocument bbDoc)
+        static public void Load(SoldaRixDocument doc)
         {
             try
             {
@@ -60,8 +58,7 @@ namespace SoldaRix.Datas
                 {
                     if (s.SchemaName == "SoldaRix_DocumentDataSchema")
                     {
-                        Entity ent = new Entity(s);
-                        ent = bbDoc.RevitDocument.ProjectInformation.GetEntity(s);
+                        Entity ent = doc.RevitDocument.ProjectInformation.GetEntity(s);
                         if (ent.IsValid())
                         {
                             using (TextReader tr = new StringReader(ent.Get<string>(s.GetField("SoldaRix_DocumentInitializers"))))
@@ -69,14 +66,14 @@ namespace SoldaRix.Datas
                                 // Initializers are read first, so a broken initializer string
                                 // throws and leaves the building, options and room types unread. A
                                 // document stored without initializers has an empty string: no rules.
-                                bbDoc.Initializers = tr.Peek() == -1 ? new SoldaRixRoomInitializers() : SoldaRixRoomInitializers.Deserialize(tr);
+                                doc.Initializers = tr.Peek() == -1 ? new SoldaRixRoomInitializers() : SoldaRixRoomInitializers.Deserialize(tr);
                             }
                             string building = ent.Get<string>(s.GetField("SoldaRix_DocumentBuilding"));
                             string[] options = ent.Get<IList<string>>(s.GetField("SoldaRix_DocumentOptions")).ToArray();
-                            string[] confiRoomTypes = ent.Get<IList<string>>(s.GetField("SoldaRix_DocumentConfigurationRoomTypes")).ToArray();
-                            bbDoc.ConfigurationRoomTypes = confiRoomTypes.ToList<string>();
-                            bbDoc.CurrentDocumentBuilding = building;
-                            bbDoc.CurrentDocumentOptions = options.ToList<string>();
+                            string[] configurationRoomTypes = ent.Get<IList<string>>(s.GetField("SoldaRix_DocumentConfigurationRoomTypes")).ToArray();
+                            doc.ConfigurationRoomTypes = configurationRoomTypes.ToList<string>();
+                            doc.CurrentDocumentBuilding = building;
+                            doc.CurrentDocumentOptions = options.ToList<string>();
                             return;
                         }
                     }
@@ -195,8 +192,7 @@ namespace SoldaRix.Datas
             {
                 if (s.SchemaName == "SoldaRix_WallAffectationSchema")
                 {
-                    Entity ent = new Entity(s);
-                    ent = w.GetEntity(s);
+                    Entity ent = w.GetEntity(s);
                     if (ent.IsValid())
                     {
                         return ent.Get<bool>(s.GetField("SoldaRix_AffectedWall"));

@@ -15,26 +15,25 @@ namespace SoldaRix.Datas
 
     public static void InitialiseDocument(SoldaRixDocument doc)
     {
-      string soldaRixSharedParameterFilePath = "";
       // The parameter file is expected in a Resources folder beside the add-in assembly.
-      soldaRixSharedParameterFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\", sSoldaRixSharedParameterFileName);
+      string soldaRixSharedParameterFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\", sSoldaRixSharedParameterFileName);
 
       // Revit keeps one shared parameter file per application, so the user's choice is saved here
       // and restored at the end. An exception in between skips the restore.
-      string previousSharedParameterFilePAth = doc.RevitDocument.Application.SharedParametersFilename;
+      string previousSharedParameterFilePath = doc.RevitDocument.Application.SharedParametersFilename;
       doc.RevitDocument.Application.SharedParametersFilename = soldaRixSharedParameterFilePath;
 
       // Returns null when the file is missing or unreadable, in which case nothing is bound.
-      DefinitionFile DeffinitionFile = doc.RevitDocument.Application.OpenSharedParameterFile();
-      if (DeffinitionFile != null)
+      DefinitionFile definitionFile = doc.RevitDocument.Application.OpenSharedParameterFile();
+      if (definitionFile != null)
       {
-        DefinitionGroup DeffinitionGroup = DeffinitionFile.Groups
+        DefinitionGroup definitionGroup = definitionFile.Groups
             .Where(x => x.Name == sSoldaRixSharedParameterGroupName)
             .FirstOrDefault();
-        if (DeffinitionGroup != null)
+        if (definitionGroup != null)
         {
 
-          var definition = DeffinitionGroup.Definitions
+          var definition = definitionGroup.Definitions
             .Where(x => x.Name == sRoomKindParameterName)
               .FirstOrDefault() as ExternalDefinition;
           if (definition != null)
@@ -58,7 +57,7 @@ namespace SoldaRix.Datas
             }
           }
 
-          definition = DeffinitionGroup.Definitions
+          definition = definitionGroup.Definitions
             .Where(x => x.Name == sWallStateParameterName)
               .FirstOrDefault() as ExternalDefinition;
           if (definition != null)
@@ -81,7 +80,7 @@ namespace SoldaRix.Datas
           }
         }
       }
-      doc.RevitDocument.Application.SharedParametersFilename = previousSharedParameterFilePAth;
+      doc.RevitDocument.Application.SharedParametersFilename = previousSharedParameterFilePath;
     }
 
 
