@@ -74,21 +74,21 @@ namespace SoldaRix.Commands
             rule.HeaderText = "Règles de nommage";
             mAutomaticRoomTaggerDialog.dataGridView.Columns.Add(rule);
 
-            DataGridViewComboBoxColumn ComboBoxTypes = new DataGridViewComboBoxColumn();
+            DataGridViewComboBoxColumn typesColumn = new DataGridViewComboBoxColumn();
             List<string> allTypes = new List<string>();
             // The leading empty entry lets a rule have no room type.
             allTypes.Add("");
             allTypes.AddRange(mSoldaRixDocument.ConfigurationRoomTypes);
-            ComboBoxTypes.DataSource = allTypes.ToArray();
-            ComboBoxTypes.HeaderText = "Configuration";
-            ComboBoxTypes.SortMode = DataGridViewColumnSortMode.Automatic;
-            ComboBoxTypes.FlatStyle = FlatStyle.Flat;
-            mAutomaticRoomTaggerDialog.dataGridView.Columns.Add(ComboBoxTypes);
+            typesColumn.DataSource = allTypes.ToArray();
+            typesColumn.HeaderText = "Configuration";
+            typesColumn.SortMode = DataGridViewColumnSortMode.Automatic;
+            typesColumn.FlatStyle = FlatStyle.Flat;
+            mAutomaticRoomTaggerDialog.dataGridView.Columns.Add(typesColumn);
 
-            DataGridViewTextBoxColumn nbrRooms = new DataGridViewTextBoxColumn();
-            nbrRooms.HeaderText = "Nombre de pièces concernées";
-            nbrRooms.ReadOnly = true;
-            mAutomaticRoomTaggerDialog.dataGridView.Columns.Add(nbrRooms);
+            DataGridViewTextBoxColumn nbrRoomsColumn = new DataGridViewTextBoxColumn();
+            nbrRoomsColumn.HeaderText = "Nombre de pièces concernées";
+            nbrRoomsColumn.ReadOnly = true;
+            mAutomaticRoomTaggerDialog.dataGridView.Columns.Add(nbrRoomsColumn);
             // Lets the room count of a row be recomputed whenever its pattern text is edited.
             mAutomaticRoomTaggerDialog.dataGridView.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(dataGridView_EditingControlShowing);
 
@@ -100,16 +100,16 @@ namespace SoldaRix.Commands
                 string regexp = roomInitializer.RegExp;
                 string roomType = roomInitializer.RoomType;
 
-                int nbrRooms_ = 0;
+                int nbrRooms = 0;
                 if (roomInitializersInfos.ContainsKey(roomInitializer))
                 {
-                    nbrRooms_ = roomInitializersInfos[roomInitializer];
+                    nbrRooms = roomInitializersInfos[roomInitializer];
                 }
 
                 // Patterns are shown in user form and converted back with UserToRegExp in
                 // GenerateInitializers. Column order is pattern, type, count, and the other
                 // methods rely on these indices.
-                mAutomaticRoomTaggerDialog.dataGridView.Rows.Add(new object[] { SoldaRixRoomInitializers.RexExpToUser(regexp), roomType , nbrRooms_ });
+                mAutomaticRoomTaggerDialog.dataGridView.Rows.Add(new object[] { SoldaRixRoomInitializers.RegExpToUser(regexp), roomType , nbrRooms });
             }
 
             mAutomaticRoomTaggerDialog.dataGridView.AutoResizeColumns();
@@ -143,14 +143,14 @@ namespace SoldaRix.Commands
 
             if (!current.Equals(defaultInitializer))
             {
-                TaskDialogResult InfosValidationDialog = TaskDialog.Show("SoldaRix", "Voulez-vous sauvegarder ces règles comme règles par défaut pour la configuration " + mSoldaRixDocument.CurrentDocumentBuilding + " ?", TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
-                if (InfosValidationDialog == TaskDialogResult.Yes)
+                TaskDialogResult saveAsDefaultResult = TaskDialog.Show("SoldaRix", "Voulez-vous sauvegarder ces règles comme règles par défaut pour la configuration " + mSoldaRixDocument.CurrentDocumentBuilding + " ?", TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No);
+                if (saveAsDefaultResult == TaskDialogResult.Yes)
                 {
                     // The edited rules are saved, while the document keeps its rules: they are
                     // only replaced in the document by Apply.
                     SoldaRixRoomInitializers applied = mSoldaRixDocument.Initializers;
                     mSoldaRixDocument.Initializers = current;
-                    SoldaRixRoomInitializers.SaveDefaultinitializers(mSoldaRixDocument);
+                    SoldaRixRoomInitializers.SaveDefaultInitializers(mSoldaRixDocument);
                     mSoldaRixDocument.Initializers = applied;
                 }
             }
@@ -175,16 +175,16 @@ namespace SoldaRix.Commands
         private void UpdateRoomStatusLabel()
         {
             int nbrRooms = 0;
-            int nbrRoomsUnaffected = 0;
+            int nbrTypedRooms = 0;
             int nbrOpenRooms = 0;
-            mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbrRooms,ref nbrRoomsUnaffected,ref nbrOpenRooms);
+            mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbrRooms,ref nbrTypedRooms,ref nbrOpenRooms);
             // CountRoomInfo's second count is the rooms that have a type: with 10 rooms and 3
             // typed, 10 - 3 = 7 rooms have none.
-            int nb_pieces_affectées = nbrRooms - nbrRoomsUnaffected;
-            if (nb_pieces_affectées > 0)
+            int nbrUnaffectedRooms = nbrRooms - nbrTypedRooms;
+            if (nbrUnaffectedRooms > 0)
             {
                 mAutomaticRoomTaggerDialog.unaffectedRoomsLabel.ForeColor = System.Drawing.Color.FromArgb(255, 0, 0);
-                mAutomaticRoomTaggerDialog.unaffectedRoomsLabel.Text = "Nombre de pièces non configurées : " + nb_pieces_affectées.ToString();
+                mAutomaticRoomTaggerDialog.unaffectedRoomsLabel.Text = "Nombre de pièces non configurées : " + nbrUnaffectedRooms.ToString();
             }
             else
             {
@@ -517,10 +517,10 @@ namespace SoldaRix.Commands
             again = false;
 
             DialogResult result = DialogResult.None;
-            SelectRoomTypeDialog SelectRoomKindWindow = new SelectRoomTypeDialog();
+            SelectRoomTypeDialog selectRoomTypeWindow = new SelectRoomTypeDialog();
 
             // Initialise la liste sur les types de pieces de la configuration
-            SelectRoomKindWindow.TypeListBox.Items.AddRange(mSoldaRixDocument.ConfigurationRoomTypes.ToArray());
+            selectRoomTypeWindow.TypeListBox.Items.AddRange(mSoldaRixDocument.ConfigurationRoomTypes.ToArray());
 
             // Sélectionne le type de la pièce si déjà initialisé
             string roomKind = room.mRoomKind;
@@ -528,41 +528,41 @@ namespace SoldaRix.Commands
             {
                 // The whole name is matched, so a type that starts with the current one is not
                 // selected in its place.
-                int index = SelectRoomKindWindow.TypeListBox.FindStringExact(roomKind);
+                int index = selectRoomTypeWindow.TypeListBox.FindStringExact(roomKind);
                 if (index != -1)
                 {
-                    SelectRoomKindWindow.TypeListBox.SetSelected(index, true);
+                    selectRoomTypeWindow.TypeListBox.SetSelected(index, true);
                 }
             }
 
-            SelectRoomKindWindow.RoomName.Text = room.mName;
+            selectRoomTypeWindow.RoomName.Text = room.mName;
 
-            bool result_ok = false;
+            bool resultOk = false;
 
             // Affiche la fenêtre
-            result = SelectRoomKindWindow.ShowDialog();
+            result = selectRoomTypeWindow.ShowDialog();
 
             if (result == DialogResult.OK)
             {
-                result_ok = true;
+                resultOk = true;
                 again = true;
             }
             else if (result == DialogResult.Abort)
             {
                 again = false;
-                result_ok = true;
+                resultOk = true;
             }
             else
             {
-                result_ok = false;
+                resultOk = false;
                 again = false;
             }
 
 
-            if (result_ok)
+            if (resultOk)
             {
                 // With nothing selected, this gives an empty string and nothing is assigned.
-                selectedType = SelectRoomKindWindow.TypeListBox.GetItemText(SelectRoomKindWindow.TypeListBox.SelectedItem);
+                selectedType = selectRoomTypeWindow.TypeListBox.GetItemText(selectRoomTypeWindow.TypeListBox.SelectedItem);
             }
 
             return selectedType;
@@ -595,7 +595,7 @@ namespace SoldaRix.Commands
                 commandNumber--;
                 String selectedRoomType = soldaRixDocument.ConfigurationRoomTypes[commandNumber];
 
-                bool selectedRoomCount=false;
+                bool roomSelected=false;
                 bool oneRoomIsOpen = false;
 
                 Selection sel = currentUIDocument.Selection;
@@ -623,7 +623,7 @@ namespace SoldaRix.Commands
                                     // afterwards.
                                     roomInfo.SetRoomKind(selectedRoomType);
                                 }
-                                selectedRoomCount = true;
+                                roomSelected = true;
                             }
                         }
 
@@ -638,7 +638,7 @@ namespace SoldaRix.Commands
                 }
 
                 // Also shown when the selection holds only non-room elements.
-                if (!selectedRoomCount)
+                if (!roomSelected)
                 {
                     System.Windows.MessageBox.Show("Impossible d'affecter un type de pièce car aucune pièce n'est sélectionnée.\nVeuillez sélectionner une ou plusieurs pièces puis choisir le type de pièce.", "Affectation du type de pièce");
                 }

@@ -131,7 +131,7 @@ namespace SoldaRix.Datas
     /// Inverse of UserToRegExp for display: "(?i)^Bath.*" becomes "Bath*"; any "^" or ".*" inside
     /// the pattern is also rewritten.
     /// </summary>
-    public static string RexExpToUser(string inRegExp)
+    public static string RegExpToUser(string inRegExp)
     {
       return inRegExp.Replace("(?i)", "").Replace("^", "").Replace(".*", "*");
     }
@@ -172,7 +172,7 @@ namespace SoldaRix.Datas
         {
           for (int i = 0; i < other.Initializers.Length; i++)
           {
-            RoomInitializer roomOther = other.Initializers[i]; ;
+            RoomInitializer roomOther = other.Initializers[i];
             RoomInitializer r = this.Initializers[i];
             rEqual = rEqual && roomOther.RegExp == r.RegExp;
 						rEqual = rEqual && roomOther.RoomType == r.RoomType;
@@ -182,7 +182,7 @@ namespace SoldaRix.Datas
       }
       return false;
     }
-    public static void SaveDefaultinitializers(SoldaRixDocument doc)
+    public static void SaveDefaultInitializers(SoldaRixDocument doc)
     {
       string configName = doc.CurrentDocumentBuilding;
       string directoryName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SoldaRix");

@@ -161,7 +161,7 @@ namespace SoldaRix.Tests
         public void NamingRules_UserTextFirstMatchObsoleteDefaultsAndOrder()
         {
             Assert.Equal("(?i)^Ch.*bre.*", SoldaRixRoomInitializers.UserToRegExp("Ch*bre*"));
-            Assert.Equal("Ch*bre*", SoldaRixRoomInitializers.RexExpToUser("(?i)^Ch.*bre.*"));
+            Assert.Equal("Ch*bre*", SoldaRixRoomInitializers.RegExpToUser("(?i)^Ch.*bre.*"));
 
             SoldaRixDocument document = Open();
             SoldaRixRoomInitializers rules = new SoldaRixRoomInitializers();
@@ -182,11 +182,11 @@ namespace SoldaRix.Tests
             // Saved default rules naming a room type the typology no longer has: replaced by the defaults.
             string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SoldaRix", "Logement.xml");
             document.Initializers = reversed;
-            SoldaRixRoomInitializers.SaveDefaultinitializers(document);
+            SoldaRixRoomInitializers.SaveDefaultInitializers(document);
             Assert.True(reversed.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
             rules.AddInitializer(new SoldaRixRoomInitializers.RoomInitializer("Garage"));
             document.Initializers = rules;
-            SoldaRixRoomInitializers.SaveDefaultinitializers(document);
+            SoldaRixRoomInitializers.SaveDefaultInitializers(document);
             SoldaRixRoomInitializers defaults = new SoldaRixRoomInitializers();
             defaults.InitializeDefault(Rooms);
             Assert.True(defaults.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
