@@ -56,10 +56,10 @@ namespace SoldaRix.Commands
         ShowRoomListTaggerDialog();
         // Selecting only the invalid id clears the Revit selection that row clicks set while the
         // dialog was open.
-        ElementId invalideId = ElementId.InvalidElementId;
-        List<ElementId> invalideIds = new List<ElementId>();
-        invalideIds.Add(invalideId);
-        mUIDocument.Selection.SetElementIds(invalideIds);
+        ElementId invalidId = ElementId.InvalidElementId;
+        List<ElementId> invalidIds = new List<ElementId>();
+        invalidIds.Add(invalidId);
+        mUIDocument.Selection.SetElementIds(invalidIds);
         transaction.Commit();
       }
 
@@ -79,9 +79,9 @@ namespace SoldaRix.Commands
       if (uiDoc != null)
       {
         document = uiDoc.Document;
-        SoldaRixDocument myResource = SoldaRixApplication.App.DocumentMgr.FindDocument(document);
+        SoldaRixDocument soldaRixDocument = SoldaRixApplication.App.DocumentMgr.FindDocument(document);
 
-        if (myResource != null)
+        if (soldaRixDocument != null)
           return true;
       }
       return false;
@@ -121,7 +121,7 @@ namespace SoldaRix.Commands
 
       // editing control show.
       mRoomListTaggerDialog.dataGridView.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(dataGridView_EditingControlShowing);
-      mRoomListTaggerDialog.dataGridView.SelectionChanged += new System.EventHandler(this.DataGrid_SelectedIndexChanged);
+      mRoomListTaggerDialog.dataGridView.SelectionChanged += new System.EventHandler(this.DataGrid_SelectionChanged);
 
       FilteredElementCollector rooms = new FilteredElementCollector(mDocument);
       rooms.OfCategory( Autodesk.Revit.DB.BuiltInCategory.OST_Rooms );
@@ -142,11 +142,7 @@ namespace SoldaRix.Commands
           {
             roomType = roomInfo.mRoomKind;
           }
-          bool roomIsOpen = false;
-          if (roomInfo != null)
-          {
-            roomIsOpen = roomInfo.mIsOpen;
-          }
+          bool roomIsOpen = roomInfo.mIsOpen;
 
           // An open room shows "Pas de limite" in place of its kind. That text is not in the combo
           // list, so its cell is made a text cell below.
@@ -202,15 +198,14 @@ namespace SoldaRix.Commands
 
     private void UpdateRoomStatusLabel()
     {
-      // mettre à jour le label à jour en donnant le nombre de pièces non limitées par des murs.
+      // mettre à jour le label en donnant le nombre de pièces non configurées.
       int nbOfRoom = 0;
-      // pièces pas calculées par SoldaRix car pas de limite
-      int nbOfNoCount = 0;
-      int nbOfLastRoom = 0;
-      mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbOfRoom, ref nbOfNoCount, ref nbOfLastRoom);
+      int nbOfTypedRooms = 0;
+      int nbOfOpenRooms = 0;
+      mSoldaRixDocument.BatimentAnalyser.CountRoomInfo(ref nbOfRoom, ref nbOfTypedRooms, ref nbOfOpenRooms);
       // CountRoomInfo's second count is the rooms that have a type, so this counts the rooms still
       // to configure. For example, 10 rooms with 3 typed gives 7.
-      int nbOfNonSpecifiedRooms = nbOfRoom - nbOfNoCount;
+      int nbOfNonSpecifiedRooms = nbOfRoom - nbOfTypedRooms;
 
 
       if (nbOfNonSpecifiedRooms > 0)
@@ -239,7 +234,7 @@ namespace SoldaRix.Commands
       }
     }
 
-    private void DataGrid_SelectedIndexChanged(object sender, System.EventArgs e)
+    private void DataGrid_SelectionChanged(object sender, System.EventArgs e)
     {
       // Without a current cell (rows being added, selection cleared) there is no room to select.
       // Rooms are looked up by the name in column 0, so duplicate room names resolve to one RoomInfo.

@@ -52,7 +52,7 @@ namespace SoldaRix.Commands
     public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
     {
       // Family documents are excluded, because the command needs a project model with rooms.
-      if (applicationData.ActiveUIDocument != null && !((applicationData.ActiveUIDocument.Document.IsFamilyDocument)))
+      if (applicationData.ActiveUIDocument != null && !applicationData.ActiveUIDocument.Document.IsFamilyDocument)
       {
         return true;
       }

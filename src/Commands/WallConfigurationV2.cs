@@ -61,44 +61,44 @@ namespace SoldaRix.Commands
 
             bool onlyOnSelectedWalls = false;
             bool onlyOnLevelWalls = false;
-            SelectWallsConfigurationDialog archiRequestDialog = new SelectWallsConfigurationDialog();
+            SelectWallsConfigurationDialog selectionDialog = new SelectWallsConfigurationDialog();
 
             // Disable selectedwalls button if not selection
             if (mUIDocument.Selection.GetElementIds().Count == 0)
             {
-                archiRequestDialog.radioButton_selectedwalls.Enabled = false;
+                selectionDialog.radioButton_selectedwalls.Enabled = false;
                 // If currentlevel button is enable, check it, else justcheck allwalls
-                if (archiRequestDialog.radioButton_levelwalls.Enabled == true)
+                if (selectionDialog.radioButton_levelwalls.Enabled == true)
                 {
-                    archiRequestDialog.radioButton_levelwalls.Checked = true;
+                    selectionDialog.radioButton_levelwalls.Checked = true;
                 }
                 else
                 {
-                    archiRequestDialog.radioButton_allwalls.Checked = true;
+                    selectionDialog.radioButton_allwalls.Checked = true;
                 }
             }
             else
             {
-                archiRequestDialog.radioButton_selectedwalls.Checked = true;
+                selectionDialog.radioButton_selectedwalls.Checked = true;
             }
 
 
-            if (archiRequestDialog.ShowDialog() != DialogResult.OK)
+            if (selectionDialog.ShowDialog() != DialogResult.OK)
             {
-                archiRequestDialog.Dispose();
+                selectionDialog.Dispose();
                 return Result.Succeeded;
             }
 
-            if (archiRequestDialog.radioButton_selectedwalls.Checked)
+            if (selectionDialog.radioButton_selectedwalls.Checked)
             {
                 onlyOnSelectedWalls = true;
             }
 
-            if (archiRequestDialog.radioButton_levelwalls.Checked)
+            if (selectionDialog.radioButton_levelwalls.Checked)
             {
                 onlyOnLevelWalls = true;
             }
-            archiRequestDialog.Dispose();
+            selectionDialog.Dispose();
             // Initiate wall list, all interior or exterior walls depending on ExternalWallModes
             mConcernedWalls = new List<WallInfo>();
             foreach (WallInfo wi in mSoldaRixDocument.BatimentAnalyser.mWalls)
@@ -171,7 +171,6 @@ namespace SoldaRix.Commands
             if (wallStructureData != null)
             {
                 wallStructureData.Initialise(mSoldaRixDocument, mConcernedWalls);
-                Process[] pname = Process.GetProcessesByName("Revit");
 
                 /* Show Confimrations panels*/
 
@@ -223,13 +222,13 @@ namespace SoldaRix.Commands
             existingTypeColumn.HeaderText = "Ancien type";
             existingTypeColumn.ReadOnly = true;
             mWallListDialog.dataGridView.Columns.Add(existingTypeColumn);
-            List<string> mLoadType = new List<string>();
-            mLoadType.Add("A");
-            mLoadType.Add("B");
-            mLoadType.Add("C");
-            mLoadType.Add("D");
+            List<string> types = new List<string>();
+            types.Add("A");
+            types.Add("B");
+            types.Add("C");
+            types.Add("D");
             DataGridViewComboBoxColumn proposedTypeColumn = new DataGridViewComboBoxColumn();
-            proposedTypeColumn.DataSource = mLoadType.ToArray();
+            proposedTypeColumn.DataSource = types.ToArray();
             proposedTypeColumn.HeaderText = "Nouveau type";
             proposedTypeColumn.SortMode = DataGridViewColumnSortMode.Automatic;
             proposedTypeColumn.FlatStyle = FlatStyle.Flat;
@@ -248,40 +247,40 @@ namespace SoldaRix.Commands
                     string wallOccurency = "error";
                     // Compute by default. the sending message server in acutallly a request
                     bool compute = wallAffectationData.Compute = true;
-                    List<WallInfo> wi = wallAffectationData.GetWallInfos(mSoldaRixDocument.BatimentAnalyser);
+                    List<WallInfo> wallInfos = wallAffectationData.GetWallInfos(mSoldaRixDocument.BatimentAnalyser);
 
                     // The "Ancien type" column shows the type of the first wall only; with no
                     // walls it keeps "error", while the count shows 0.
-                    if (wi.Count() > 0)
+                    if (wallInfos.Count() > 0)
                     {
-                        wallType = wi[0].mWall.WallType.Name;
+                        wallType = wallInfos[0].mWall.WallType.Name;
                     }
-                    wallOccurency = wi.Count.ToString();
+                    wallOccurency = wallInfos.Count.ToString();
                     wallDescription = wallAffectationData.Description;
                     // Initialize Datagrid view
                     mWallListDialog.dataGridView.Rows.Add(new Object[] { compute, wallDescription, wallType, "unaffected", wallOccurency });
                     // Initialize Cell
-                    DataGridViewComboBoxCell reponseTypeCell = (DataGridViewComboBoxCell)mWallListDialog.dataGridView.Rows[mWallListDialog.dataGridView.RowCount - 1].Cells[3];
+                    DataGridViewComboBoxCell responseTypeCell = (DataGridViewComboBoxCell)mWallListDialog.dataGridView.Rows[mWallListDialog.dataGridView.RowCount - 1].Cells[3];
                     // get server structure datas
-                    List<SoldaRixWallAffectationsDatas.WallTypeData> wtd = wallAffectationData.GetWallTypes(wallStructureData);
+                    List<SoldaRixWallAffectationsDatas.WallTypeData> wallTypeDatas = wallAffectationData.GetWallTypes(wallStructureData);
                     List<string> responseTypes = new List<string>();
-                    foreach (SoldaRixWallAffectationsDatas.WallTypeData d in wtd)
+                    foreach (SoldaRixWallAffectationsDatas.WallTypeData d in wallTypeDatas)
                     {
                         // The first returned type becomes the initial choice; with no types the
                         // cell keeps "unaffected".
-                        if (reponseTypeCell.Value == "unaffected")
+                        if (responseTypeCell.Value == "unaffected")
                         {
-                            reponseTypeCell.Value = d.Name;
+                            responseTypeCell.Value = d.Name;
                         }
                         responseTypes.Add(d.Name);
                     }
-                    reponseTypeCell.DataSource = responseTypes.ToArray();
+                    responseTypeCell.DataSource = responseTypes.ToArray();
 
                     // With zero or one choice the combo is locked and drawn as plain text.
                     if (responseTypes.Count() < 2)
                     {
-                        reponseTypeCell.ReadOnly = true;
-                        reponseTypeCell.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
+                        responseTypeCell.ReadOnly = true;
+                        responseTypeCell.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
                     }
                 }
             }
@@ -319,10 +318,10 @@ namespace SoldaRix.Commands
                         DataGridViewCheckBoxCell checkCell = (DataGridViewCheckBoxCell)mWallListDialog.dataGridView.Rows[i].Cells[0];
                         wallAffectationData.Compute = Convert.ToBoolean(checkCell.Value);
                         // Update selected response type
-                        DataGridViewComboBoxCell reponseTypeCell = (DataGridViewComboBoxCell)mWallListDialog.dataGridView.Rows[i].Cells[3];
+                        DataGridViewComboBoxCell responseTypeCell = (DataGridViewComboBoxCell)mWallListDialog.dataGridView.Rows[i].Cells[3];
                         // The choice is stored as an index into the cell's data source (its Items
                         // stay empty); a value not in the list gives -1.
-                        wallAffectationData.CurrentWallType = ((System.Collections.IList)reponseTypeCell.DataSource).IndexOf(reponseTypeCell.Value);
+                        wallAffectationData.CurrentWallType = ((System.Collections.IList)responseTypeCell.DataSource).IndexOf(responseTypeCell.Value);
                         i++;
                     }
                 }
