@@ -346,18 +346,14 @@ namespace SoldaRix.Datas
         public static SoldaRixWallAffectationsDatas Deserialize(System.IO.StreamReader inReader)
         {
             XmlSerializer deserializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatas));
-            Object obj = deserializer.Deserialize(inReader);
-            SoldaRixWallAffectationsDatas XmlData = obj as SoldaRixWallAffectationsDatas;
-            return XmlData;
+            return deserializer.Deserialize(inReader) as SoldaRixWallAffectationsDatas;
         }
 
         public static SoldaRixWallAffectationsDatas Deserialize(string inXmlString)
         {
             XmlSerializer deserializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatas));
             TextReader reader = new StringReader(inXmlString);
-            Object obj = deserializer.Deserialize(reader);
-            SoldaRixWallAffectationsDatas XmlData = obj as SoldaRixWallAffectationsDatas;
-            return XmlData;
+            return deserializer.Deserialize(reader) as SoldaRixWallAffectationsDatas;
         }
 
         public WallTypeData FindWallTypeData(string inId)
@@ -394,14 +390,14 @@ namespace SoldaRix.Datas
             List<WallInfo> allWallInfoUsed = new List<WallInfo>();
             foreach (WallAffectationData data in this.WallAffectationDatas)
             {
-                List<WallInfo> wallInfo = data.GetWallInfos(doc.BatimentAnalyser);
+                List<WallInfo> wallInfos = data.GetWallInfos(doc.BatimentAnalyser);
                 List<WallTypeData> allWallTypeData = data.GetWallTypes(this);
-                if (wallInfo.Count != 0)
+                if (wallInfos.Count != 0)
                 {
                     // The first wall stands for the whole group: its width and type name set the
                     // affectation type for all walls listed.
-                    double realwidth = UnitUtils.ConvertFromInternalUnits(wallInfo[0].mWall.Width, UnitTypeId.Millimeters);
-                    string wallTypeName = wallInfo[0].mWall.WallType.Name;
+                    double realwidth = UnitUtils.ConvertFromInternalUnits(wallInfos[0].mWall.Width, UnitTypeId.Millimeters);
+                    string wallTypeName = wallInfos[0].mWall.WallType.Name;
 
                     // With no wall type the type is kNoAffectations.
                     if (allWallTypeData.Count == 0)
@@ -440,18 +436,18 @@ namespace SoldaRix.Datas
                         }
                     }
 
-                    if (wallInfo.Count > 0)
+                    if (wallInfos.Count > 0)
                     {
-                        foreach (WallInfo info in wallInfo)
+                        foreach (WallInfo info in wallInfos)
                             allWallInfoUsed.Add(info);
 
-                        if (wallInfo[0].mExteriorRooms.Count > 0)
-                            data.RoomAKind = wallInfo[0].mExteriorRooms[0].mRoomKind;
+                        if (wallInfos[0].mExteriorRooms.Count > 0)
+                            data.RoomAKind = wallInfos[0].mExteriorRooms[0].mRoomKind;
                         else
                             data.RoomAKind = "Extérieur";
 
-                        if (wallInfo[0].mInteriorRooms.Count > 0)
-                            data.RoomBKind = wallInfo[0].mInteriorRooms[0].mRoomKind;
+                        if (wallInfos[0].mInteriorRooms.Count > 0)
+                            data.RoomBKind = wallInfos[0].mInteriorRooms[0].mRoomKind;
                         else
                             data.RoomBKind = "Extérieur";
                     }
@@ -483,10 +479,10 @@ namespace SoldaRix.Datas
                     // array is rebuilt so that Apply and later loops see it.
                     if (!dicoRoom.ContainsKey(keyPair) && !dicoRoom.ContainsKey(switched))
                     {
-                        List<WallAffectationData> tmpListWAD = this.WallAffectationDatas.ToList();
-                        tmpListWAD.Add(new WallAffectationData() { WallTypes = "", Walls = "" });
-                        dicoRoom.Add(keyPair, tmpListWAD[tmpListWAD.Count - 1]);
-                        this.WallAffectationDatas = tmpListWAD.ToArray();
+                        List<WallAffectationData> newDatas = this.WallAffectationDatas.ToList();
+                        newDatas.Add(new WallAffectationData() { WallTypes = "", Walls = "" });
+                        dicoRoom.Add(keyPair, newDatas[newDatas.Count - 1]);
+                        this.WallAffectationDatas = newDatas.ToArray();
                     }
 
                     // The pair found first wins, and the room kinds are then overwritten with this
@@ -562,7 +558,7 @@ namespace SoldaRix.Datas
 
             OpenDefinitionFile(doc.RevitDocument.Application);
 
-            foreach (WallTypeData.WallTypeLayerData layer in allWallTypeData[affect.CurrentWallType].WallTypeLayerDatas)
+            foreach (WallTypeData.WallTypeLayerData layer in wallTypeData.WallTypeLayerDatas)
             {
                 MaterialData materialData = FindMaterialData(layer.MaterialId);
                 // Each material is configured at most once per instance. mMaterialsCreated holds
@@ -629,36 +625,36 @@ namespace SoldaRix.Datas
                     // An id unknown to the catalogue gives no material: the layer is neither
                     // structural nor given one. RevitMaterialId is only set once CreateMaterial
                     // has run for the material.
-                    bool structure = mat != null && mat.GetStructure();
+                    bool isStructure = mat != null && mat.GetStructure();
                     // If several layers are structural, the last one wins as the structural
                     // material index.
-                    if (structure)
+                    if (isStructure)
                         structIndex = index;
 
-                    CompoundStructureLayer newLayer = new CompoundStructureLayer(thickness, structure ? MaterialFunctionAssignment.Structure : MaterialFunctionAssignment.None, mat != null ? mat.RevitMaterialId : ElementId.InvalidElementId);
+                    CompoundStructureLayer newLayer = new CompoundStructureLayer(thickness, isStructure ? MaterialFunctionAssignment.Structure : MaterialFunctionAssignment.None, mat != null ? mat.RevitMaterialId : ElementId.InvalidElementId);
                     allLayers.Add(newLayer);
 
                     index++;
                 }
 
-                CompoundStructure structure2 = newType.GetCompoundStructure();
+                CompoundStructure compoundStructure = newType.GetCompoundStructure();
                 // Types without a compound structure, such as curtain walls, are left unchanged.
                 // The remaining steps for that wall, including the type assignment, are skipped.
-                if (structure2 == null)
+                if (compoundStructure == null)
                     continue;
-                structure2.SetLayers(allLayers);
+                compoundStructure.SetLayers(allLayers);
 
                 if (structIndex >= 0)
                 {
-                    structure2.SetLayerFunction(structIndex, MaterialFunctionAssignment.Structure);
-                    structure2.StructuralMaterialIndex = structIndex;
+                    compoundStructure.SetLayerFunction(structIndex, MaterialFunctionAssignment.Structure);
+                    compoundStructure.StructuralMaterialIndex = structIndex;
                 }
 
-                IDictionary<int, CompoundStructureError> arg1 = null;
-                IDictionary<int, int> arg2 = null;
+                IDictionary<int, CompoundStructureError> errMap = null;
+                IDictionary<int, int> twoLayerErrorsMap = null;
                 // The validity result is computed but not checked before the structure is set.
-                structure2.IsValid(doc.RevitDocument, out arg1, out arg2);
-                newType.SetCompoundStructure(structure2);
+                compoundStructure.IsValid(doc.RevitDocument, out errMap, out twoLayerErrorsMap);
+                newType.SetCompoundStructure(compoundStructure);
 
 
                 if (inType.WallTypeParameterDatas != null)
@@ -686,10 +682,10 @@ namespace SoldaRix.Datas
                             // The binding is a type binding on the Walls category, placed in the
                             // Constraints group. The parameter is then searched for again on the
                             // wall type, and it is used only if it is found there.
-                            CategorySet cs = doc.RevitDocument.Application.Create.NewCategorySet();
-                            Category acat = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Walls);
-                            cs.Insert(acat);
-                            TypeBinding typeBinding = doc.RevitDocument.Application.Create.NewTypeBinding(cs);
+                            CategorySet categories = doc.RevitDocument.Application.Create.NewCategorySet();
+                            Category wallCategory = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Walls);
+                            categories.Insert(wallCategory);
+                            TypeBinding typeBinding = doc.RevitDocument.Application.Create.NewTypeBinding(categories);
                             if (doc.RevitDocument.ParameterBindings.Insert(def, typeBinding, BuiltInParameterGroup.PG_CONSTRAINTS))
                             {
                                 // charger le parametre
@@ -727,15 +723,15 @@ namespace SoldaRix.Datas
             // The shared parameter file under %AppData%\SoldaRix is wiped and recreated empty on
             // every call, so definitions never persist between opens.
             string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string configFolder = System.IO.Path.Combine(appDataPath, "SoldaRix");
-            if (!System.IO.Directory.Exists(configFolder))
-                System.IO.Directory.CreateDirectory(configFolder);
-            configFolder = System.IO.Path.Combine(configFolder, "SoldaRixParameters.txt");
-            if (System.IO.File.Exists(configFolder))
-                System.IO.File.Delete(configFolder);
-            System.IO.FileStream fs = System.IO.File.Create(configFolder);
+            string filePath = System.IO.Path.Combine(appDataPath, "SoldaRix");
+            if (!System.IO.Directory.Exists(filePath))
+                System.IO.Directory.CreateDirectory(filePath);
+            filePath = System.IO.Path.Combine(filePath, "SoldaRixParameters.txt");
+            if (System.IO.File.Exists(filePath))
+                System.IO.File.Delete(filePath);
+            System.IO.FileStream fs = System.IO.File.Create(filePath);
             fs.Close();
-            return configFolder;
+            return filePath;
         }
 
         private void OpenDefinitionFile(Autodesk.Revit.ApplicationServices.Application application)
@@ -805,17 +801,17 @@ namespace SoldaRix.Datas
                 {
                     try
                     {
-                        thermalAsset = thermalColl as PropertySetElement;
+                        thermalAsset = thermalColl;
                         if (thermalAsset != null && thermalAsset.GetThermalAsset() != null)
                         {
-                            PropertySetElement tmpAsset = thermalAsset.Duplicate(doc.RevitDocument, inMaterial.Name);
-                            ThermalAsset t2 = tmpAsset.GetThermalAsset();
-                            t2.Density = UnitUtils.ConvertToInternalUnits(inMaterial.GetDensity(), UnitTypeId.KilogramsPerCubicMeter);
-                            t2.SpecificHeat = UnitUtils.ConvertToInternalUnits(inMaterial.GetSpecificHeat(), UnitTypeId.JoulesPerKilogramDegreeCelsius);
-                            t2.ThermalConductivity = UnitUtils.ConvertToInternalUnits(inMaterial.GetThermalConductivity(), UnitTypeId.WattsPerMeterKelvin);
-                            t2.Name = inMaterial.Name + "_thermal asset";
-                            tmpAsset.SetThermalAsset(t2);
-                            material.ThermalAssetId = tmpAsset.Id;
+                            PropertySetElement newThermalAsset = thermalAsset.Duplicate(doc.RevitDocument, inMaterial.Name);
+                            ThermalAsset asset = newThermalAsset.GetThermalAsset();
+                            asset.Density = UnitUtils.ConvertToInternalUnits(inMaterial.GetDensity(), UnitTypeId.KilogramsPerCubicMeter);
+                            asset.SpecificHeat = UnitUtils.ConvertToInternalUnits(inMaterial.GetSpecificHeat(), UnitTypeId.JoulesPerKilogramDegreeCelsius);
+                            asset.ThermalConductivity = UnitUtils.ConvertToInternalUnits(inMaterial.GetThermalConductivity(), UnitTypeId.WattsPerMeterKelvin);
+                            asset.Name = inMaterial.Name + "_thermal asset";
+                            newThermalAsset.SetThermalAsset(asset);
+                            material.ThermalAssetId = newThermalAsset.Id;
                             break;
                         }
                     }
@@ -828,20 +824,19 @@ namespace SoldaRix.Datas
 
             if (material != null)
             {
-                List<Element> coll = new FilteredElementCollector(doc.RevitDocument).OfClass(typeof(FillPatternElement)).ToList();
+                List<Element> fillPatterns = new FilteredElementCollector(doc.RevitDocument).OfClass(typeof(FillPatternElement)).ToList();
                 // Set color
                 material.Color = inMaterial.GetColor();
 
                 // Set cut pattern, color
-                if (inMaterial.GetCutPattern() < coll.Count)
-                    material.CutBackgroundPatternId = coll[inMaterial.GetCutPattern()].Id;
+                if (inMaterial.GetCutPattern() < fillPatterns.Count)
+                    material.CutBackgroundPatternId = fillPatterns[inMaterial.GetCutPattern()].Id;
 
-                Color cutColor = inMaterial.GetCutColor();
-                material.CutBackgroundPatternColor = cutColor;
+                material.CutBackgroundPatternColor = inMaterial.GetCutColor();
 
                 // Set surface pattern, color
-                if (inMaterial.GetSurfacePattern() < coll.Count)
-                    material.SurfaceBackgroundPatternId = coll[inMaterial.GetSurfacePattern()].Id;
+                if (inMaterial.GetSurfacePattern() < fillPatterns.Count)
+                    material.SurfaceBackgroundPatternId = fillPatterns[inMaterial.GetSurfacePattern()].Id;
 
                 material.SurfaceBackgroundPatternColor = inMaterial.GetSurfaceColor();
 

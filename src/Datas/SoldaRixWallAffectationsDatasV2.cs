@@ -36,22 +36,22 @@ namespace SoldaRix.Datas
         public bool Serialize(StreamWriter inWriter)
         {
             // Write datas
-            XmlSerializer writer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
-            writer.Serialize(inWriter, this);
+            XmlSerializer serializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
+            serializer.Serialize(inWriter, this);
             return true;
         }
 
         public static SoldaRixWallAffectationsDatasV2 Deserialize(StreamReader inReader)
         {
-            XmlSerializer myXmlSerializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
-            return myXmlSerializer.Deserialize(inReader) as SoldaRixWallAffectationsDatasV2;
+            XmlSerializer serializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
+            return serializer.Deserialize(inReader) as SoldaRixWallAffectationsDatasV2;
         }
 
         public static SoldaRixWallAffectationsDatasV2 Deserialize(string inXmlString)
         {
-            XmlSerializer myXmlSerializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
+            XmlSerializer serializer = new XmlSerializer(typeof(SoldaRixWallAffectationsDatasV2));
             TextReader reader = new StringReader(inXmlString);
-            return myXmlSerializer.Deserialize(reader) as SoldaRixWallAffectationsDatasV2;
+            return serializer.Deserialize(reader) as SoldaRixWallAffectationsDatasV2;
         }
 
         public WallTypeData FindWallTypeData(string inId)
@@ -355,11 +355,11 @@ namespace SoldaRix.Datas
 
         private void ApplyWallType(SoldaRixDocument doc, WallTypeData inType, string inNewTypeName, List<WallInfo> inWallInfos, WallAffectationData affect)
         {
-            foreach (WallInfo walllinfo in inWallInfos)
+            foreach (WallInfo wallInfo in inWallInfos)
             {
                 // If type does not exist, redefine it
                 WallType revitWallType = null;
-                foreach (ElementId id in walllinfo.mWall.GetValidTypes())
+                foreach (ElementId id in wallInfo.mWall.GetValidTypes())
                 {
                     if (doc.RevitDocument.GetElement(id).Name == inNewTypeName)
                     {
@@ -371,7 +371,7 @@ namespace SoldaRix.Datas
                 {
                     // The new type is duplicated from the wall's current type, so it keeps that
                     // type's family settings; only its layers and parameters are replaced below.
-                    revitWallType = walllinfo.mWall.WallType.Duplicate(inNewTypeName) as WallType;
+                    revitWallType = wallInfo.mWall.WallType.Duplicate(inNewTypeName) as WallType;
                 }
 
                 // Create layers
@@ -427,8 +427,8 @@ namespace SoldaRix.Datas
                     // IsValid is called for its out-parameters only; its result and the error map
                     // are never checked, so an invalid structure still reaches
                     // SetCompoundStructure.
-                    IDictionary<int, int> matid = null;
-                    structure.IsValid(doc.RevitDocument, out errors, out matid);
+                    IDictionary<int, int> twoLayerErrorsMap = null;
+                    structure.IsValid(doc.RevitDocument, out errors, out twoLayerErrorsMap);
 
                     revitWallType.SetCompoundStructure(structure);
 
@@ -451,10 +451,10 @@ namespace SoldaRix.Datas
                             if (revitParam == null)
                             {
                                 ExternalDefinition definitionInfo = CreateParameter(param);
-                                CategorySet cat01 = doc.RevitDocument.Application.Create.NewCategorySet();
-                                Category cat02 = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Walls);
-                                cat01.Insert(cat02);
-                                TypeBinding newBinding = doc.RevitDocument.Application.Create.NewTypeBinding(cat01);
+                                CategorySet categories = doc.RevitDocument.Application.Create.NewCategorySet();
+                                Category wallCategory = Category.GetCategory(doc.RevitDocument, BuiltInCategory.OST_Walls);
+                                categories.Insert(wallCategory);
+                                TypeBinding newBinding = doc.RevitDocument.Application.Create.NewTypeBinding(categories);
                                 // Insert returns false when the binding is not added, for instance
                                 // when the definition is already bound; in that case revitParam
                                 // stays null and the value is skipped.
@@ -480,17 +480,17 @@ namespace SoldaRix.Datas
 
                     // The new type is only assigned when the duplicated type has a compound
                     // structure; otherwise the wall keeps its old type.
-                    walllinfo.mWall.WallType = revitWallType;
+                    wallInfo.mWall.WallType = revitWallType;
 
                     // The wall is flipped when its exterior side has a room kind that comes later
                     // in ConfigurationRoomTypes than the interior side; a side without a room
                     // counts as -1. For example, kinds at positions 3 and 1 give a flip, and
                     // positions 1 and 3 leave the wall as it is.
-                    int indexExt = SoldaRixServerConnection.GetRoomIndex(doc, walllinfo.mExteriorRooms);
-                    int indexInt = SoldaRixServerConnection.GetRoomIndex(doc, walllinfo.mInteriorRooms);
+                    int indexExt = SoldaRixServerConnection.GetRoomIndex(doc, wallInfo.mExteriorRooms);
+                    int indexInt = SoldaRixServerConnection.GetRoomIndex(doc, wallInfo.mInteriorRooms);
                     if (indexExt > indexInt)
                     {
-                        walllinfo.mWall.Flip();
+                        wallInfo.mWall.Flip();
                     }
                 }
             }
@@ -624,20 +624,19 @@ namespace SoldaRix.Datas
             {
                 // Pattern numbers are positions in the collector's order of fill patterns, not
                 // element ids; a value beyond the list leaves the current pattern unchanged.
-                List<Element> l = new FilteredElementCollector(doc.RevitDocument).OfClass(typeof(FillPatternElement)).ToList();
+                List<Element> fillPatterns = new FilteredElementCollector(doc.RevitDocument).OfClass(typeof(FillPatternElement)).ToList();
 
                 material.Color = inMaterial.GetColor();
-                if (inMaterial.GetCutPattern() < l.Count)
+                if (inMaterial.GetCutPattern() < fillPatterns.Count)
                 {
-                    material.CutBackgroundPatternId = l[inMaterial.GetCutPattern()].Id;
+                    material.CutBackgroundPatternId = fillPatterns[inMaterial.GetCutPattern()].Id;
                 }
 
-                Color cutPatternColor = inMaterial.GetCutColor();
-                material.CutBackgroundPatternColor = cutPatternColor;
+                material.CutBackgroundPatternColor = inMaterial.GetCutColor();
 
-                if (inMaterial.GetSurfacePattern() < l.Count)
+                if (inMaterial.GetSurfacePattern() < fillPatterns.Count)
                 {
-                    material.SurfaceBackgroundPatternId = l[inMaterial.GetSurfacePattern()].Id;
+                    material.SurfaceBackgroundPatternId = fillPatterns[inMaterial.GetSurfacePattern()].Id;
                 }
 
                 material.SurfaceBackgroundPatternColor = inMaterial.GetSurfaceColor();
