@@ -23,25 +23,25 @@ namespace SoldaRix.Dialogs
         private bool mDuringInit;
 
         #region Designer create
-        private void button1_Click(object sender, System.EventArgs e)
+        private void ValidateBtn_Click(object sender, System.EventArgs e)
         {
             if (comboBoxBuildings.SelectedItem != null)
             {
                 // Defaults to Yes so that confirming goes ahead without a prompt when nothing was
                 // chosen before or the same type is picked again.
-                TaskDialogResult executeDeleteCssDialogResult = TaskDialogResult.Yes;
+                TaskDialogResult changeTypologyResult = TaskDialogResult.Yes;
 
                 // Only warns when the document already holds a different type, since changing it
                 // wipes the data set up for the earlier type.
                 if ((mDocument != null) && (mDocument.CurrentDocumentBuilding != null) && (mDocument.CurrentDocumentBuilding != (string)comboBoxBuildings.SelectedItem))
                 {
-                    executeDeleteCssDialogResult = TaskDialog.Show(  "SoldaRix"
+                    changeTypologyResult = TaskDialog.Show(  "SoldaRix"
                                                              , "Attention, une mise en donnée a déjà été réalisée avec une autre typologie de bâtiment.\r\nModifier la typologie va supprimer cette mise en données.\r\nVoulez-vous continuer ?"
                                                              , TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No
                                                              );
                 }
 
-                if (executeDeleteCssDialogResult == TaskDialogResult.Yes)
+                if (changeTypologyResult == TaskDialogResult.Yes)
                 {
                     List<string> lSelectedOptions = new List<string>();
 
@@ -322,7 +322,7 @@ namespace SoldaRix.Dialogs
             this.ValidateBtn.TabIndex = 2;
             this.ValidateBtn.Text = "Valider";
             this.ValidateBtn.UseVisualStyleBackColor = true;
-            this.ValidateBtn.Click += new System.EventHandler(this.button1_Click);
+            this.ValidateBtn.Click += new System.EventHandler(this.ValidateBtn_Click);
             // 
             // CancelBtn
             // 
