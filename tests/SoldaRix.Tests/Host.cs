@@ -117,7 +117,7 @@ namespace SoldaRix.Tests
                 {
                     host.Kill();
                     host.WaitForExit();
-                    Assert.True(false, "the host did not end in 60 s:\n" + string.Join("\n", output));
+                    Assert.Fail("the host did not end in 60 s:\n" + string.Join("\n", output));
                 }
                 host.WaitForExit();
             }
