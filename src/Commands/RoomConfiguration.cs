@@ -245,12 +245,12 @@ namespace SoldaRix.Commands
             {
                 // Removing the handler before adding it keeps a reused editing TextBox from
                 // getting duplicate handlers.
-                mTextBox.Validated -= new EventHandler(TextBox_ValueChanged);
-                mTextBox.Validated += new EventHandler(TextBox_ValueChanged);
+                mTextBox.Validated -= new EventHandler(TextBox_Validated);
+                mTextBox.Validated += new EventHandler(TextBox_Validated);
             }
         }
 
-        private void TextBox_ValueChanged(object sender, EventArgs e)
+        private void TextBox_Validated(object sender, EventArgs e)
         {
             // The count update is posted to run after the grid has finished the current edit, not
             // inside the Validated event.
