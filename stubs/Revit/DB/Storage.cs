@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             FieldName = b.mName;
             ValueType = b.mType;
             IsArray = b.mArray;
-            Documentation = b.mDoc;
+            Documentation = b.mDocumentation;
         }
         public Schema Schema { get; }
         public string FieldName { get; }
@@ -30,13 +30,13 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class FieldBuilder
     {
-        internal string mName, mDoc = "";
+        internal string mName, mDocumentation = "";
         internal Type mType;
         internal bool mArray;
 
         public FieldBuilder SetDocumentation(string documentation)
         {
-            mDoc = documentation ?? "";
+            mDocumentation = documentation ?? "";
             return this;
         }
     }
