@@ -181,12 +181,12 @@ namespace Autodesk.Revit.DB
         // False when the definition (or a parameter of the same name) is already bound.
         public bool Insert(Definition definition, Binding binding, BuiltInParameterGroup group)
         {
-            ElementBinding categories = binding as ElementBinding;
-            if (definition == null || categories == null || categories.Categories == null)
+            ElementBinding elementBinding = binding as ElementBinding;
+            if (definition == null || elementBinding == null || elementBinding.Categories == null)
                 throw new Exceptions.ArgumentException("Définition ou liaison invalide.");
             mDoc.OpenTransaction();
             if (Contains(definition) || mDoc.mBindings.Any(b => b.Definition.Name == definition.Name)) return false;
-            mDoc.mBindings.Add(new BoundParameter(definition, binding is TypeBinding, categories.Categories, group));
+            mDoc.mBindings.Add(new BoundParameter(definition, binding is TypeBinding, elementBinding.Categories, group));
             return true;
         }
     }
