@@ -1,7 +1,7 @@
 // Stand-in for Revit's API (RevitAPI.dll): reads and writes the XML model file the stand-in uses in place of
 // Revit's project files (Application.OpenDocumentFile, Document.SaveAs), written from the add-in's calls.
 //
-// The format is the one of the shared spec: lengths in millimetres (feet inside), thermal values in
+// The format: lengths in millimetres (feet inside), thermal values in
 // W/(m.K), kg/m3 and J/(kg.K), numbers with '.', colours "r,g,b". Elements are written grouped by kind, each kind
 // in file then creation order; deleted elements are not written. SaveAs adds what a reopened document needs to
 // give back what was stored in it:
