@@ -280,7 +280,7 @@ namespace SoldaRix.Dialogs
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.label1 = new System.Windows.Forms.Label();
+            this.label_typology = new System.Windows.Forms.Label();
             this.comboBoxBuildings = new System.Windows.Forms.ComboBox();
             this.ValidateBtn = new System.Windows.Forms.Button();
             this.CancelBtn = new System.Windows.Forms.Button();
@@ -289,15 +289,15 @@ namespace SoldaRix.Dialogs
             this.mLabelGuid = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
-            // label1
+            // label_typology
             // 
-            this.label1.AutoSize = true;
-            this.label1.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            this.label1.Location = new System.Drawing.Point(12, 17);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(110, 13);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Nom de la Typologie :";
+            this.label_typology.AutoSize = true;
+            this.label_typology.FlatStyle = System.Windows.Forms.FlatStyle.System;
+            this.label_typology.Location = new System.Drawing.Point(12, 17);
+            this.label_typology.Name = "label_typology";
+            this.label_typology.Size = new System.Drawing.Size(110, 13);
+            this.label_typology.TabIndex = 0;
+            this.label_typology.Text = "Nom de la Typologie :";
             // 
             // comboBoxBuildings
             // 
@@ -374,7 +374,7 @@ namespace SoldaRix.Dialogs
             this.Controls.Add(this.CancelBtn);
             this.Controls.Add(this.ValidateBtn);
             this.Controls.Add(this.comboBoxBuildings);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.label_typology);
             this.MaximizeBox = false;
             this.MaximumSize = new System.Drawing.Size(600, 300);
             this.MinimizeBox = false;
@@ -405,7 +405,7 @@ namespace SoldaRix.Dialogs
         }
         #endregion
 
-        System.Windows.Forms.Label label1;
+        System.Windows.Forms.Label label_typology;
         System.Windows.Forms.ComboBox comboBoxBuildings;
         System.Windows.Forms.Button ValidateBtn;
         System.Windows.Forms.Button CancelBtn;
