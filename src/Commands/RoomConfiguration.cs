@@ -148,10 +148,7 @@ namespace SoldaRix.Commands
                 {
                     // The edited rules are saved, while the document keeps its rules: they are
                     // only replaced in the document by Apply.
-                    SoldaRixRoomInitializers applied = mSoldaRixDocument.Initializers;
-                    mSoldaRixDocument.Initializers = current;
-                    SoldaRixRoomInitializers.SaveDefaultInitializers(mSoldaRixDocument);
-                    mSoldaRixDocument.Initializers = applied;
+                    SoldaRixRoomInitializers.SaveDefaultInitializers(mSoldaRixDocument, current);
                 }
             }
         }

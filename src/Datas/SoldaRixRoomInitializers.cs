@@ -182,7 +182,7 @@ namespace SoldaRix.Datas
       }
       return false;
     }
-    public static void SaveDefaultInitializers(SoldaRixDocument doc)
+    public static void SaveDefaultInitializers(SoldaRixDocument doc, SoldaRixRoomInitializers initializers)
     {
       string configName = doc.CurrentDocumentBuilding;
       string directoryName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SoldaRix");
@@ -198,7 +198,7 @@ namespace SoldaRix.Datas
       // untouched.
       using (TextWriter txtWriter = new StringWriter(rSB))
       {
-        doc.Initializers.Serialize(txtWriter);
+        initializers.Serialize(txtWriter);
         File.WriteAllText(fileName, rSB.ToString());
       }
     }

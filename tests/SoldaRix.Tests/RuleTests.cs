@@ -181,12 +181,10 @@ namespace SoldaRix.Tests
 
             // Saved default rules naming a room type the typology no longer has: replaced by the defaults.
             string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SoldaRix", "Logement.xml");
-            document.Initializers = reversed;
-            SoldaRixRoomInitializers.SaveDefaultInitializers(document);
+            SoldaRixRoomInitializers.SaveDefaultInitializers(document, reversed);
             Assert.True(reversed.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
             rules.AddInitializer(new SoldaRixRoomInitializers.RoomInitializer("Garage"));
-            document.Initializers = rules;
-            SoldaRixRoomInitializers.SaveDefaultInitializers(document);
+            SoldaRixRoomInitializers.SaveDefaultInitializers(document, rules);
             SoldaRixRoomInitializers defaults = new SoldaRixRoomInitializers();
             defaults.InitializeDefault(Rooms);
             Assert.True(defaults.Equals(SoldaRixRoomInitializers.LoadDefaultInitializers(document)));
