@@ -41,9 +41,9 @@ namespace SoldaRix.Datas
                 ICollection<ElementId> deleted = data.GetDeletedElementIds();
 
                 // A deleted element is no longer in the document and reading its Id throws, so the
-                // wrappers whose element is no longer valid are removed first, with the deleted
-                // rooms kept on the levels and on the walls' sides, and the deleted walls kept on
-                // the rooms.
+                // wrappers whose element is no longer valid are removed first, and the deleted
+                // rooms are taken off the levels and the walls' sides, the deleted walls off the
+                // rooms.
                 if (deleted.Count > 0)
                 {
                     mWalls.RemoveAll(x => !x.mWall.IsValidObject);
@@ -162,36 +162,6 @@ namespace SoldaRix.Datas
                             updatedLevels.Add(li);
                             mLevels.Add(li);
                             mLevels.RemoveAll(x => !x.mLevel.IsValidObject);
-                        }
-                    }
-                }
-                foreach (ElementId id in deleted)
-                {
-                    // The wrappers of deleted elements were removed above; GetElement on a deleted
-                    // id returns null, so the type tests below find nothing left to remove.
-                    Element e = data.GetDocument().GetElement(id);
-                    if (e is Wall)
-                    {
-                        WallInfo wi = mWalls.Find(x => x.mWall.Id == id);
-                        if (wi != null)
-                        {
-                            mWalls.Remove(wi);
-                        }
-                    }
-                    else if (e is Room)
-                    {
-                        RoomInfo ri = mRooms.Find(x => x.mRoom.Id == id);
-                        if (ri != null)
-                        {
-                            mRooms.Remove(ri);
-                        }
-                    }
-                    else if (e is Level)
-                    {
-                        LevelInfo li = mLevels.Find(x => x.mLevel.Id == id);
-                        if (li != null)
-                        {
-                            mLevels.Remove(li);
                         }
                     }
                 }
